@@ -96,6 +96,7 @@ namespace ZenreVex.Sensors
             // sender, so it names the server only until the first receive.
             IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(config.ServerIpEndPoint.IpAddr), config.ServerIpEndPoint.Port);
             shutdownSignal = _shutdownEvent.WaitOne(5000);
+            if (shutdownSignal) return;  // Stop came during the wait: the event is spent, so end here
             // A failure here is only logged and leaves _udpClient null, so each pass then ends in
             // the general catch below.
             ReOpenUdpPort();

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows;
 using AForge.Video;
@@ -26,6 +27,7 @@ public class CameraService : ICameraService
     private readonly Stopwatch _frameStopwatch;
     private int _frameCount;
     private double _currentFps;
+    private Bitmap _currentFrame;
 
     public event EventHandler<CaptureFrame> NewFrameReceived;
     public event EventHandler<double> FpsUpdated;
@@ -117,8 +119,18 @@ public class CameraService : ICameraService
         _frameStopwatch.Stop();
     }
 
+    /// <summary>
+    /// Saves the last frame raised (with its crosshair) as PNG or BMP by the extension, else JPEG.
+    /// </summary>
     public void CaptureImage(string filePath)
     {
+        var format = System.IO.Path.GetExtension(filePath).ToLower() switch
+        {
+            ".png" => ImageFormat.Png,
+            ".bmp" => ImageFormat.Bmp,
+            _ => ImageFormat.Jpeg,
+        };
+        _currentFrame.Save(filePath, format);
     }
 
     /// <summary>
@@ -150,6 +162,7 @@ public class CameraService : ICameraService
         Application.Current.Dispatcher.Invoke(() =>
         {
             captureFrame.BitmapSource = BitmapToBitmapSourceConverter.Convert(captureFrame.Bitmap);
+            _currentFrame = captureFrame.Bitmap;
             NewFrameReceived?.Invoke(this, captureFrame);
         });
     }

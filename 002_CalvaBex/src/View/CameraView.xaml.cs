@@ -1,7 +1,6 @@
 /*
  * Code-behind for the camera panel; the constructor only loads its XAML.
  */
-using ZenreVex.Core.Controls;
 using System.Windows.Controls;
 
 namespace CalvaBex.View

@@ -72,6 +72,7 @@ namespace Other
 
         private byte[] sendBytes;
         private string m_ReceiveBuffer = "";
+        private IAsyncResult m_ReceiveResult;
 
         public string ReceiveBuffer
         {
@@ -126,9 +127,10 @@ namespace Other
         {
             try
             {
-                // Each call arms one receive only. ReceiveMessages must be called again for each
-                // further datagram.
-                udpReceive.BeginReceive(new AsyncCallback(ReceiveCallback),udpReceiveState);
+                // Each call arms one receive only, and only while none is pending (the caller polls
+                // in a loop). ReceiveMessages must be called again for each further datagram.
+                if (m_ReceiveResult == null || m_ReceiveResult.IsCompleted)
+                    m_ReceiveResult = udpReceive.BeginReceive(new AsyncCallback(ReceiveCallback),udpReceiveState);
             }
             catch (Exception ex)
             {

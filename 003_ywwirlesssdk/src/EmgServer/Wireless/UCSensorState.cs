@@ -32,16 +32,16 @@ namespace EmgServer.Wireless
                 if (m_ImageForWifis == null)
                 {
                     m_ImageForWifis = new Image[4];
-                    m_ImageForWifis[0] = Image.FromFile(Application.StartupPath + @"\Resources\wifigreen.png");
-                    m_ImageForWifis[1] = Image.FromFile(Application.StartupPath + @"\Resources\wifiyellow.png");
-                    m_ImageForWifis[2] = Image.FromFile(Application.StartupPath + @"\Resources\wifired.png");
-                    m_ImageForWifis[3] = Image.FromFile(Application.StartupPath + @"\Resources\wifinull.png");
+                    m_ImageForWifis[0] = Image.FromFile(Application.StartupPath + @"/Resources/wifigreen.png");
+                    m_ImageForWifis[1] = Image.FromFile(Application.StartupPath + @"/Resources/wifiyellow.png");
+                    m_ImageForWifis[2] = Image.FromFile(Application.StartupPath + @"/Resources/wifired.png");
+                    m_ImageForWifis[3] = Image.FromFile(Application.StartupPath + @"/Resources/wifinull.png");
                 }
                 if (m_ImageForSelects == null)
                 {
                     m_ImageForSelects = new Image[2];
-                    m_ImageForSelects[0] = Image.FromFile(Application.StartupPath + @"\Resources\select.png");
-                    m_ImageForSelects[1] = Image.FromFile(Application.StartupPath + @"\Resources\unselect.png");
+                    m_ImageForSelects[0] = Image.FromFile(Application.StartupPath + @"/Resources/select.png");
+                    m_ImageForSelects[1] = Image.FromFile(Application.StartupPath + @"/Resources/unselect.png");
                 }
             }
             catch

@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+using yw_wirlesssdk;
+
+// The tests share the program's folder (INIFile) and its network ports.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class StartTests
+{
+    /// <summary>
+    /// S1 with no receiver: the program's own entry point shows the notice, FormMain still reaches
+    /// its window, and closing it writes System.ini. Runs in a child process started from the
+    /// output folder, because the program reads its settings beside Application.StartupPath.
+    /// </summary>
+    [Fact]
+    public async Task StartsWithoutReceiverShowsNoticeOpensWindowAndClosingWritesSystemIni()
+    {
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        string ini = Path.Combine(dir, "INIFile", "System.ini");
+        File.WriteAllText(ini, "[NetworkProtocol]\nValue=UDP\n");
+        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "yw-wirlesssdk.Tests.exe") + "\"")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            StandardOutputEncoding = Encoding.UTF8,
+            WorkingDirectory = dir,
+        };
+        start.EnvironmentVariables.Remove("WMI_PNP_ENTITIES");
+        start.EnvironmentVariables["MONO_IOMAP"] = "all";
+        string output;
+        using (Process child = Process.Start(start))
+        {
+            var read = child.StandardOutput.ReadToEndAsync();
+            bool exited = child.WaitForExit(60000);
+            if (!exited)
+            {
+                child.Kill();
+            }
+            output = await read;
+            Assert.True(exited, "the program did not end after Close:\n" + output);
+        }
+        Assert.Contains("notice: 请插入至少一个接收器！", output);
+        Assert.Contains("window: Wireless", output);
+        Assert.DoesNotContain("error:", output);
+        string written = File.ReadAllText(ini);
+        Assert.Contains("[ScreenRefreshTime]", written);
+        Assert.Contains("value=0.1", written);
+        Assert.Contains("Value=UDP", written);
+    }
+}
+
+static class ChildProgram
+{
+    /// <summary>
+    /// The child of StartTests: runs the program's entry point; a timer on the same thread reports
+    /// and closes each message box, then reports FormMain once it is shown and closes it after its
+    /// status timer has ticked.
+    /// </summary>
+    [STAThread]
+    static void Main()
+    {
+        Console.OutputEncoding = new UTF8Encoding(false);
+        Application.ThreadException += (s, e) => Console.WriteLine("error: " + e.Exception);
+        Timer watcher = new Timer { Interval = 100 };
+        int shownTicks = 0;
+        watcher.Tick += (s, e) =>
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (text != null)
+                {
+                    Console.WriteLine("notice: " + text.GetValue(form));
+                    form.Close();
+                }
+                else if (form is FormMain && form.Visible && form.IsHandleCreated && ++shownTicks == 15)
+                {
+                    Console.WriteLine("window: " + form.Text);
+                    form.Close();
+                }
+            }
+        };
+        watcher.Start();
+        typeof(FormMain).Assembly.EntryPoint.Invoke(null, null);
+        watcher.Stop();
+    }
+}
