@@ -969,12 +969,12 @@ namespace yw_wirlesssdk
             {
                 // The form has no border or control box; the tray icon toggles it between hidden
                 // and shown.
-                if (this.WindowState == FormWindowState.Normal)
+                if (this.WindowState == FormWindowState.Normal && this.Visible)
                 {
                     this.WindowState = FormWindowState.Minimized;
                     this.Hide();
                 }
-                else if (this.WindowState == FormWindowState.Minimized)
+                else if (this.WindowState == FormWindowState.Minimized || !this.Visible)
                 {
                     this.Show();
                     this.WindowState = FormWindowState.Normal;
@@ -1012,7 +1012,7 @@ namespace yw_wirlesssdk
             //重新创建数据采集
             if (m_GettingDatasByDordeTia == null)
             {
-                m_GettingDatasByDordeTia = new GettingDatas(m_BoxCountForSensor, m_CoumPorts, "", false, m_ChannelCountMaximumForSensor, m_ScreenRefreshTime, m_SecondPerScreen, (int)m_DataSampleRate);
+                m_GettingDatasByDordeTia = new GettingDatas(m_BoxCountForSensor, m_CoumPorts, "", false, m_ChannelCountPerBoxForSensor, m_ScreenRefreshTime, m_SecondPerScreen, (int)m_DataSampleRate);
             }
         }
 

@@ -72,7 +72,7 @@ namespace yw_wirlesssdk
         private Boolean m_Is16bit;
         public String m_T1 = "";
         private Boolean[] m_IsTimeHasArriveds;
-        private Boolean m_InConnectingSensorActiving = true;
+        private Boolean m_InConnectingSensorActiving = false;
         private String m_CurrentConnectedChannelNoByReceiver = " -1";
         private Byte[] m_ReceivedBytesForAll = new Byte[2200];
         private Int32 m_ReadTimes = 2;

@@ -1,13 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using Xunit;
-using yw_wirlesssdk;
 
 // The tests share the program's folder (INIFile) and its network ports.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -53,42 +49,5 @@ public class StartTests
         Assert.Contains("[ScreenRefreshTime]", written);
         Assert.Contains("value=0.1", written);
         Assert.Contains("Value=UDP", written);
-    }
-}
-
-static class ChildProgram
-{
-    /// <summary>
-    /// The child of StartTests: runs the program's entry point; a timer on the same thread reports
-    /// and closes each message box, then reports FormMain once it is shown and closes it after its
-    /// status timer has ticked.
-    /// </summary>
-    [STAThread]
-    static void Main()
-    {
-        Console.OutputEncoding = new UTF8Encoding(false);
-        Application.ThreadException += (s, e) => Console.WriteLine("error: " + e.Exception);
-        Timer watcher = new Timer { Interval = 100 };
-        int shownTicks = 0;
-        watcher.Tick += (s, e) =>
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-            {
-                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (text != null)
-                {
-                    Console.WriteLine("notice: " + text.GetValue(form));
-                    form.Close();
-                }
-                else if (form is FormMain && form.Visible && form.IsHandleCreated && ++shownTicks == 15)
-                {
-                    Console.WriteLine("window: " + form.Text);
-                    form.Close();
-                }
-            }
-        };
-        watcher.Start();
-        typeof(FormMain).Assembly.EntryPoint.Invoke(null, null);
-        watcher.Stop();
     }
 }
