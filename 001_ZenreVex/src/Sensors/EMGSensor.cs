@@ -141,7 +141,6 @@ namespace ZenreVex.Sensors
                     }
                     _lastError = ex.Message;
                     shutdownSignal = _shutdownEvent.WaitOne(200);
-                    continue;
                 }
 
                 // 检查是否收到关闭信号
@@ -223,6 +222,7 @@ namespace ZenreVex.Sensors
                     Console.WriteLine("工作线程未正常退出，尝试请求线程停止。");
                 }
             }
+            _udpClient?.Close();
             _udpClient = null;
         }
 

@@ -139,6 +139,55 @@ namespace ZenreVex.Tests
             }
         }
 
+        [Fact]
+        public void EMGSensor_StopFreesThePort_ForTheNextSensor_AndEndsALoopWhosePortIsHeld()
+        {
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            peer.Client.ReceiveTimeout = 10000;
+            var config = new EmgSensorConfig
+            {
+                Enable = true,
+                LocalIpEndPoint = new IpConfig { IpAddr = "127.0.0.1", Port = FreeUdpPort() },
+                ServerIpEndPoint = new IpConfig { IpAddr = "127.0.0.1", Port = ((IPEndPoint)peer.Client.LocalEndPoint).Port },
+                CommandTimeOut = 2000000
+            };
+            string json = JsonConvert.SerializeObject(config);
+
+            // Another program holds the port: the loop fails on every pass, and Stop must still end it
+            // well before its 2 s join gives up.
+            using (new UdpClient(config.LocalIpEndPoint.Port))
+            {
+                var held = new EMGSensor();
+                held.Start(json);
+                Thread.Sleep(5600);
+                var watch = Stopwatch.StartNew();
+                held.Stop();
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 1000);
+            }
+
+            // As a panel hidden and shown again: a new sensor on the same port after the last one stopped.
+            for (int round = 1; round <= 2; round++)
+            {
+                var events = new ConcurrentQueue<double[]>();
+                var sensor = new EMGSensor();
+                sensor.DataEventHandler += (s, e) => events.Enqueue(e.Data);
+                try
+                {
+                    sensor.Start(json);
+                    IPEndPoint from = null;
+                    Assert.Equal("S", Encoding.UTF8.GetString(peer.Receive(ref from)));
+                    byte[] row = Encoding.UTF8.GetBytes(round.ToString("0.000", CultureInfo.CurrentCulture) + "\t\r\n");
+                    peer.Send(row, row.Length, from);
+                    Assert.True(WaitFor(() => events.Count == 1, 3000), $"round {round}: no rows");
+                    Assert.Equal(new double[] { round }, events.Single());
+                }
+                finally
+                {
+                    sensor.Stop();
+                }
+            }
+        }
+
         private static string ForceConfig(string portName)
         {
             var config = new ForceSensorConfig
