@@ -57,6 +57,7 @@ namespace ZenreVex.Sensors
             try
             {
                 config = JsonConvert.DeserializeObject<ForceSensorConfig>(param)!;
+                _start = true;
                 _shutdownEvent = new AutoResetEvent(false);
                 MainCommunicationThread = new Thread(MainCommunication);
                 MainCommunicationThread.IsBackground = true;
@@ -144,16 +145,10 @@ namespace ZenreVex.Sensors
                     // port is reopened on every pass, about once a second.
                     foreach (var packet in config.ModbusDataPackets)
                     {
-                        // Every packet is first read as input registers and published, whatever
-                        // its FunctionCode. Success here is what marks the link connected.
-                        var ReceiveRet = _modbusMaster.ReadInputRegisters(packet.SlaveId, packet.StartAddress, packet.DataLength);
-                        // Each unsigned 16-bit register becomes a double unchanged, so 65535 stays
-                        // 65535.0, with no scaling or sign handling.
-                        PublishDataMessage(new CommunicationDataEvent() { Data = Array.ConvertAll(ReceiveRet, ushortValue => (double)ushortValue) });
-                        isConnected = true;
-                        _commandTimer = DateTime.Now;
-
                         //处理数据
+                        // Each packet is read once, by its FunctionCode. Each unsigned 16-bit
+                        // register becomes a double unchanged, so 65535 stays 65535.0, with no
+                        // scaling or sign handling.
                         switch (packet.FunctionCode)
                         {
                             case 3:
@@ -165,6 +160,9 @@ namespace ZenreVex.Sensors
                                 PublishDataMessage(new CommunicationDataEvent() { Data = Array.ConvertAll(registers, ushortValue => (double)ushortValue) });
                                 break;
                         }
+                        // A read without an exception is what marks the link connected.
+                        isConnected = true;
+                        _commandTimer = DateTime.Now;
                     }
 
                     // SamplingRate is used as a period in milliseconds, not a frequency: 100 gives

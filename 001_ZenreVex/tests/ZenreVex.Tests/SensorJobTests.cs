@@ -1,7 +1,7 @@
 /*
  * The two sensor jobs as a caller runs them: ForceSensor over a socat pty against the Modbus
- * slave stand-in (streaming, the reopen after the slave goes silent, the retry while the port is
- * missing), and EMGSensor against a UDP peer that answers "S" with tab-separated rows.
+ * slave stand-in (streaming, the reopen after the slave goes silent, a restart after Stop, the
+ * retry while the port is missing), and EMGSensor against a UDP peer that answers "S" with tab-separated rows.
  */
 using Newtonsoft.Json;
 using System;
@@ -36,12 +36,10 @@ namespace ZenreVex.Tests
             {
                 Assert.True(sensor.Start(ForceConfig(line.MasterPath)));
                 Assert.True(WaitFor(() => events.Count >= 6, 5000));
-                // Function 3: input registers first (the slave's sine around 20000), then holding
-                // registers (tenths of a second since start, plus 100 per address).
+                // Function 3: holding registers alone (tenths of a second since start, plus 100 per
+                // address), one event a cycle; never the input registers (the slave's sine around 20000).
                 var first = events.ToArray();
-                Assert.All(first, e => Assert.Equal(4, e.Data.Length));
-                Assert.InRange(first[0].Data[0], 10000, 30000);
-                Assert.Equal(100, first[1].Data[1] - first[1].Data[0]);
+                Assert.All(first, e => Assert.Equal(new[] { 100.0, 100, 100 }, e.Data.Skip(1).Zip(e.Data, (b, a) => b - a)));
 
                 slave.Kill();
                 slave.WaitForExit();
@@ -52,6 +50,12 @@ namespace ZenreVex.Tests
 
                 line.StartSlave();
                 Assert.True(WaitFor(() => events.Any(e => e.At > silentSince), 5000));
+
+                // Started again after a Stop, the same sensor streams again.
+                sensor.Stop();
+                DateTime restartedAt = DateTime.Now;
+                Assert.True(sensor.Start(ForceConfig(line.MasterPath)));
+                Assert.True(WaitFor(() => events.Any(e => e.At > restartedAt), 5000));
             }
             finally
             {
