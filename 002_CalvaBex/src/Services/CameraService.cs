@@ -101,7 +101,7 @@ public class CameraService : ICameraService
         }
         _videoSource.Start();
 
-        _frameStopwatch.Start();
+        _frameStopwatch.Restart();
         _frameCount = 0;
     }
 
@@ -153,7 +153,7 @@ public class CameraService : ICameraService
         var captureFrame = new CaptureFrame
         {
             // 克隆Bitmap并绘制自定义十字
-            Bitmap = DrawCustomCrosshair((Bitmap)eventArgs.Frame.Clone(), Color.Red, 10f, DashStyle.Solid, false),
+            Bitmap = DrawCustomCrosshair(eventArgs.Frame, Color.Red, 10f, DashStyle.Solid, false),
             Timestamp = DateTime.Now
         };
 
@@ -162,6 +162,7 @@ public class CameraService : ICameraService
         Application.Current.Dispatcher.Invoke(() =>
         {
             captureFrame.BitmapSource = BitmapToBitmapSourceConverter.Convert(captureFrame.Bitmap);
+            _currentFrame?.Dispose();
             _currentFrame = captureFrame.Bitmap;
             NewFrameReceived?.Invoke(this, captureFrame);
         });
@@ -184,7 +185,7 @@ public class CameraService : ICameraService
             graphics.CompositingQuality = CompositingQuality.HighQuality;
 
             // 设置Pen的属性
-            var pen = new Pen(lineColor, lineWidth)
+            using var pen = new Pen(lineColor, lineWidth)
             {
                 DashStyle = dashStyle,
                 Alignment = PenAlignment.Center
@@ -210,7 +211,8 @@ public class CameraService : ICameraService
                 // lineWidth is truncated before it is doubled. A width of 10 gives a 20-pixel dot
                 // drawn from (centerX-10, centerY-10), and a width of 2.5 gives 4.
                 int pointDiameter = (int)lineWidth * 2; // 中心点的直径稍大于线宽
-                graphics.FillEllipse(new SolidBrush(lineColor), centerX - pointDiameter / 2, centerY - pointDiameter / 2, pointDiameter, pointDiameter);
+                using var brush = new SolidBrush(lineColor);
+                graphics.FillEllipse(brush, centerX - pointDiameter / 2, centerY - pointDiameter / 2, pointDiameter, pointDiameter);
             }
         }
 

@@ -198,9 +198,9 @@ namespace CalvaBex.ViewModel
         [RelayCommand]
         private void CaptureImage()
         {
-            // Saving needs a running capture, because the frame being encoded comes from the live
-            // stream.
-            if (!_cameraService.IsCapturing) return;
+            // Saving needs a running capture and a frame already shown, because the frame being
+            // encoded comes from the live stream.
+            if (!_cameraService.IsCapturing || CurrentFrame == null) return;
 
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {

@@ -249,10 +249,9 @@ namespace CalvaBex.ViewModel
         private List<DataLogger> ListDataLogger = new List<DataLogger>();
 
         /// <summary>
-        /// Static, so the list is shared by every instance; each entry is the last redraw time of
-        /// one channel.
+        /// Each entry is this instance's last redraw time of one channel.
         /// </summary>
-        private static List<DateTime> lastFrushTime = new List<DateTime>();
+        private List<DateTime> lastFrushTime = new List<DateTime>();
 
         public override void Dispose()
         {

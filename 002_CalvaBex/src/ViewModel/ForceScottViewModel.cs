@@ -125,7 +125,7 @@ namespace CalvaBex.ViewModel
         /// Element 0 holds the time of the last redraw and starts at DateTime's default value, so
         /// the first point always triggers a redraw.
         /// </summary>
-        private static List<DateTime> lastFrushTime = new List< DateTime>();
+        private List<DateTime> lastFrushTime = new List< DateTime>();
 
         private void InitializePlotModel()
         {
