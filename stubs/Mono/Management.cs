@@ -2,7 +2,8 @@
 // part 003 only where the build is not on Windows. "SELECT * FROM Win32_PnPEntity" answers one
 // device for each entry of the setting WMI_PNP_ENTITIES (environment variable, entries separated by
 // ';'), each the device's Name as Windows shows it, e.g. "CP210x USB to UART Bridge (/tmp/yw/COM1)":
-// the receivers of this machine with their port in brackets. Manufacturer is not known here: "".
+// the receivers of this machine with their port in brackets. Manufacturer is not known here: null,
+// as WMI gives it for a device that names none.
 using System;
 using System.Collections.Generic;
 
@@ -27,7 +28,7 @@ namespace System.Management
                 {
                     ManagementObject entity = new ManagementObject();
                     entity.Properties["Name"] = new PropertyData(name.Trim());
-                    entity.Properties["Manufacturer"] = new PropertyData("");
+                    entity.Properties["Manufacturer"] = new PropertyData(null);
                     found.Add(entity);
                 }
             }

@@ -62,14 +62,22 @@ namespace yw_wirlesssdk
         {
             // Read returns only the bytes available, at most 4000, so only the first
             // m_ReceivedDataCount bytes of the buffer are valid for this event.
-            m_ReceivedDataCount = m_SerialPort.Read(m_TempBuffers, 0, 4000);
-            byte[] tempBuffers = new byte[m_ReceivedDataCount];
-            for (int i = 0; i < m_ReceivedDataCount; i++)
+            // The scan's end and the form's close release the port and the buffers on the UI
+            // thread, so an event still running here finds them gone and reads nothing.
+            try
             {
-                m_AllBuffers.Add(m_TempBuffers[i]);
-                tempBuffers[i] = m_TempBuffers[i];
+                m_ReceivedDataCount = m_SerialPort.Read(m_TempBuffers, 0, 4000);
+                byte[] tempBuffers = new byte[m_ReceivedDataCount];
+                for (int i = 0; i < m_ReceivedDataCount; i++)
+                {
+                    m_AllBuffers.Add(m_TempBuffers[i]);
+                    tempBuffers[i] = m_TempBuffers[i];
+                }
+                this.textBoxMain.Text += Encoding.UTF8.GetString(tempBuffers);
             }
-            this.textBoxMain.Text += Encoding.UTF8.GetString(tempBuffers);
+            catch
+            {
+            }
         }
         /// <summary>
         /// Busy-waits while pumping messages, so the scan loop can see serial text arrive and a
@@ -163,6 +171,11 @@ namespace yw_wirlesssdk
                 this.btFindReceive.Enabled = true;
                 this.btClose.Enabled = true;
                 this.Enabled = true;
+                this.btScan1.Enabled = true;
+                this.cBCom0.Enabled = true;
+                this.cBCom1.Enabled = true;
+                this.rbBack.Enabled = true;
+                this.rbFront.Enabled = true;
                 MessageBox.Show("端口打开失败！");
                 return;
             }
@@ -208,7 +221,7 @@ namespace yw_wirlesssdk
                 for (int i = 0; i < srs.Length; i++)
                 {
                     //扫描到EMG
-                    if (srs[i].IndexOf("EMG") >= 0)
+                    if (srs[i].IndexOf("EMG") >= 0 && srs[i].IndexOf(",0,") >= 0 && srs[i].Length >= srs[i].IndexOf(",0,") + 15)
                     {
                         try //EMG01 和EMG1都支持
                         {
@@ -434,6 +447,11 @@ namespace yw_wirlesssdk
                 this.btFindReceive.Enabled = true;
                 this.btClose.Enabled = true;
                 this.Enabled = true;
+                this.btScan0.Enabled = true;
+                this.cBCom0.Enabled = true;
+                this.cBCom1.Enabled = true;
+                this.rbBack.Enabled = true;
+                this.rbFront.Enabled = true;
                 MessageBox.Show("端口打开失败！");
                 return;
             }
@@ -474,7 +492,7 @@ namespace yw_wirlesssdk
                 for (int i = 0; i < srs.Length; i++)
                 {
                     //扫描到EMG
-                    if (srs[i].IndexOf("EMG") >= 0)
+                    if (srs[i].IndexOf("EMG") >= 0 && srs[i].IndexOf(",0,") >= 0 && srs[i].Length >= srs[i].IndexOf(",0,") + 15)
                     {
                         try //EMG01 和EMG1都支持
                         {
@@ -623,6 +641,15 @@ namespace yw_wirlesssdk
         }
 
         /// <summary>
+        /// A scan holds the port until it ends, and btClose is disabled meanwhile; a close from the
+        /// system (Alt+F4) waits for the scan too.
+        /// </summary>
+        private void FormConfig_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            e.Cancel = m_SerialPort != null;
+        }
+
+        /// <summary>
         /// Closes any open port, then saves the four port names. A failed save is swallowed so
         /// closing the form never fails.
         /// </summary>
@@ -706,7 +733,7 @@ namespace yw_wirlesssdk
                         string deviceName = fullPortInfo.Substring(0, index);
                         string comPort = fullPortInfo.Substring(index + 1, fullPortInfo.Length - index - 2);
 
-                        string tempStr= queryObj.Properties["Manufacturer"].Value.ToString();
+                        string tempStr= Convert.ToString(queryObj.Properties["Manufacturer"].Value);
 
                         string tempS = deviceName;
                         //先查找CP210x

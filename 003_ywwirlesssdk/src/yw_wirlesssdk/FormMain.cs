@@ -140,7 +140,7 @@ namespace yw_wirlesssdk
                         int lastIndex = value.IndexOf('(');
                         string deviceName = value.Substring(0, lastIndex);
                         string portNumber = value.Substring(lastIndex + 1, value.Length - lastIndex - 2);
-                        string description= queryObj.Properties["Manufacturer"].Value.ToString(); // 厂商
+                        string description= Convert.ToString(queryObj.Properties["Manufacturer"].Value); // 厂商
                         if (deviceName.IndexOf("CP210x") >= 0) 
                         {
                             comPortNumbers.Add(portNumber);
@@ -401,7 +401,10 @@ namespace yw_wirlesssdk
             }
             else if (commandString.IndexOf("T") >= 0)//停止发送
             {
-                m_GettingDatasByDordeTia.StopReceving();
+                if (m_GettingDatasByDordeTia != null)
+                {
+                    m_GettingDatasByDordeTia.StopReceving();
+                }
                 m_IsReadySendingData = false;
 
                 lbCurrentStateForDataTransmission.Text = "肌电停止发送数据！";
@@ -552,7 +555,11 @@ namespace yw_wirlesssdk
                         }
                         else if (m_AsyncUdpClientForEmgByUDP.ReceiveBuffer.Trim().IndexOf("T") > -1)
                         {
-                            m_GettingDatasByDordeTia.StopReceving();
+                            // Acquisition is null while the config dialog is open.
+                            if (m_GettingDatasByDordeTia != null)
+                            {
+                                m_GettingDatasByDordeTia.StopReceving();
+                            }
                             m_IsReadySendingData = false;
                             m_IsStartSendingData = false;
                             lbCurrentStateForDataTransmission.Text = "肌电停止发送数据！";
@@ -953,7 +960,8 @@ namespace yw_wirlesssdk
                     m_FilterFc2s[i] = (int)numericUpDownFc2.Value;
                 }
             }
-            else
+            // Until a channel is chosen (the ini default "-1" is none) no item is selected.
+            else if (cBChannelNoForFilter.SelectedIndex >= 0)
             {
                 int channelNo = Convert.ToInt32(cBChannelNoForFilter.Text) - 1;
                 m_FilterTypes[channelNo] = cBFilterType.Text;

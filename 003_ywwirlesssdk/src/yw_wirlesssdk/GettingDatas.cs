@@ -121,8 +121,9 @@ namespace yw_wirlesssdk
                 for (int i = 0; i < sensorReceiverCount * m_ChannelCountPerBoxForSensor + m_ChannelCountPerBoxForSyncBox; i++)
                 {
                     // For a whole number of blocks to fit, the window length should be a multiple
-                    // of m_DataCount. For example, 1000 Hz gives 400 = 4 blocks of 100.
-                    double[] d = new double[(int)(dataSampleRate * 0.4f)];
+                    // of m_DataCount. For example, 1000 Hz gives 400 = 4 blocks of 100. A block
+                    // longer than 0.4 s makes the window one block long.
+                    double[] d = new double[Math.Max((int)(dataSampleRate * 0.4f), (int)(dataSampleRate * screenRefreshTime))];
                     m_FilterDatas.Add(d);
                 }
             }
@@ -133,7 +134,7 @@ namespace yw_wirlesssdk
                 m_RawDatas = new List<double[]>();
                 for (int i = 0; i < sensorReceiverCount * m_ChannelCountPerBoxForSensor + m_ChannelCountPerBoxForSyncBox; i++)
                 {
-                    double[] k = new double[(int)(dataSampleRate * 0.4f)];
+                    double[] k = new double[Math.Max((int)(dataSampleRate * 0.4f), (int)(dataSampleRate * screenRefreshTime))];
                     m_RawDatas.Add(k);
                 }
             }

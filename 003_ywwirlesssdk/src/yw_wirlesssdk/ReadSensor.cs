@@ -527,8 +527,8 @@ namespace yw_wirlesssdk
         /// <summary>
         /// Runs every 100 ms, or every 300 ms when the send interval is 1000, while collection is
         /// running. A channel that gains 50 or fewer samples between checks counts toward
-        /// badMaxCount, and at that count it is marked as not receiving. checkCounter1 is shared by
-        /// all channels, not kept per channel.
+        /// badMaxCount, and at that count it is marked as not receiving. Each channel keeps its own
+        /// count in checkCounter1s.
         /// </summary>
         private void FunctionCheckingConnectionQuality()
         {
@@ -549,7 +549,7 @@ namespace yw_wirlesssdk
                 dataLostPercent = 0.4f;
                 badMaxCount = 10;
             }
-            Int32 checkCounter1 = 0;
+            Int32[] checkCounter1s = new Int32[m_ChannelCountPerBox];
             Int32 checkCounter2 = 0;
             while (m_IsCheckingConnectionQuality)
             {
@@ -562,16 +562,16 @@ namespace yw_wirlesssdk
                         // the check interval.
                         if (dataCountersForPerEmgChannels[iChannel] - dataCountersForPerEmgChannelsOld[iChannel] <= 50)
                         {
-                            checkCounter1++;
-                            if (m_IsCurrentChannelDataReceivings[iChannel] && checkCounter1 >= badMaxCount)
+                            checkCounter1s[iChannel]++;
+                            if (m_IsCurrentChannelDataReceivings[iChannel] && checkCounter1s[iChannel] >= badMaxCount)
                             {
                                 m_IsCurrentChannelDataReceivings[iChannel] = false;
-                                checkCounter1 = 0;
+                                checkCounter1s[iChannel] = 0;
                             }
                         }
                         else
                         {
-                            checkCounter1 = 0;
+                            checkCounter1s[iChannel] = 0;
                             m_IsCurrentChannelDataReceivings[iChannel] = true;
                         }
                         dataCountersForPerEmgChannelsOld[iChannel] = dataCountersForPerEmgChannels[iChannel];
@@ -1011,7 +1011,10 @@ namespace yw_wirlesssdk
                                 {
                                     Single tempValueForDataCountFor1ms = (Single)m_DataSampleRate / 1000;
                                     m_TimeFirstForEveryEmgChannels[tempChannelId] = Convert.ToInt64(Convert.ToSingle((timeByte1 << 8) + timeByte2) * 1000 / tempValueForDataCountFor1ms + Convert.ToInt64((timeByte3 << 8) + timeByte4) / tempValueForDataCountFor1ms);
-                                    m_NeedDelDataCounts[tempChannelId] = Convert.ToInt32(m_TimeDifferenceForEverySensorChannels[tempChannelId] - m_MaxTimeDifferenceForEverySensorChannel + m_TimeFirstForEveryEmgChannels[tempChannelId]);
+                                    if (m_TimeDifferenceForEverySensorChannels[tempChannelId] != 999999999999)
+                                    {
+                                        m_NeedDelDataCounts[tempChannelId] = Convert.ToInt32(m_TimeDifferenceForEverySensorChannels[tempChannelId] - m_MaxTimeDifferenceForEverySensorChannel + m_TimeFirstForEveryEmgChannels[tempChannelId]);
+                                    }
                                     m_IsTimeHasArriveds[i] = true;
                                 }
                                 m_List_ChannelDatas[i].RemoveRange(firstPosInBuffer, lastPosInBuffer - firstPosInBuffer + 1);
@@ -1259,8 +1262,12 @@ namespace yw_wirlesssdk
                                     // latest clock then starts at its own first time, and the
                                     // others skip more. For example, with offsets 1000 and 1200
                                     // and first time 50, the first channel skips 1000 - 1200 + 50
-                                    // = -150, so nothing is skipped.
-                                    m_NeedDelDataCounts[tempChannelId] = Convert.ToInt32(m_TimeDifferenceForEverySensorChannels[tempChannelId] - m_MaxTimeDifferenceForEverySensorChannel + m_TimeFirstForEveryEmgChannels[tempChannelId]);
+                                    // = -150, so nothing is skipped. A channel whose timing reply
+                                    // failed has no offset and keeps -1.
+                                    if (m_TimeDifferenceForEverySensorChannels[tempChannelId] != 999999999999)
+                                    {
+                                        m_NeedDelDataCounts[tempChannelId] = Convert.ToInt32(m_TimeDifferenceForEverySensorChannels[tempChannelId] - m_MaxTimeDifferenceForEverySensorChannel + m_TimeFirstForEveryEmgChannels[tempChannelId]);
+                                    }
                                     // The flag is indexed by buffer i, while the counts use the
                                     // channel id decoded from the frame.
                                     m_IsTimeHasArriveds[i] = true;

@@ -110,8 +110,20 @@ static class ChildProgram
                 else
                     ((Button)control).PerformClick();
                 break;
+            case "type":
+                // type FormConfig <box> <text>: what a user types into a port box.
+                Field<Control>(Application.OpenForms.Cast<Form>().First(f => f.GetType().Name == c[1]), c[2]).Text = c[3];
+                Console.WriteLine("typed: " + c[3]);
+                break;
+            case "enabled":
+                // enabled FormConfig <control>...: which of them a user can use.
+                Form dialog = Application.OpenForms.Cast<Form>().First(f => f.GetType().Name == c[1]);
+                Console.WriteLine("enabled: " + string.Join(",", c.Skip(2).Select(n => Field<Control>(dialog, n).Enabled)));
+                break;
             case "close":
-                main.Close();
+                // close, or close FormConfig: as the system's close (Alt+F4) does.
+                (c.Length > 1 ? Application.OpenForms.Cast<Form>().First(f => f.GetType().Name == c[1]) : main).Close();
+                Console.WriteLine("closing: " + Application.OpenForms.Count);
                 break;
         }
     }

@@ -97,7 +97,8 @@ public class JobTests
     }
 
     /// <summary>S4: connected to the host's ports 7000 and 5000, "S" is answered "S succeed" (also
-    /// right after the program starts), "X" makes rows flow, "Y" pauses them and "T" stops.</summary>
+    /// right after the program starts), "X" makes rows flow, "Y" pauses them and "T" stops. The
+    /// refresh time is 0.5 s, so a block is longer than the 0.4 s filter window.</summary>
     [Fact]
     public void TcpHostCommandsStartSendPauseAndStop()
     {
@@ -118,7 +119,7 @@ public class JobTests
                 return Encoding.UTF8.GetString(reply, 0, stream.Read(reply, 0, 100));
             };
             Task<string> early = Task.Run(() => { command = commands.AcceptTcpClient(); return ask("S"); });
-            using (Rig rig = new Rig(1, "TCP"))
+            using (Rig rig = new Rig(1, "TCP", "0.5"))
             {
                 rig.WaitUntil(() => datas.Pending(), 10000, "program connected to 5000");
                 using (command)
@@ -163,18 +164,31 @@ public class JobTests
         }
     }
 
-    /// <summary>S6 with two receivers: scanning the front group writes SensorIdForBox0.ini from the
-    /// receiver's scan list; closing the dialog recreates acquisition for both receivers; choosing
-    /// the other protocol saves it and closes the program.</summary>
+    /// <summary>S6 with two receivers: a port that does not open leaves every choice usable; a "T"
+    /// from the UDP host while the dialog is open is taken; scanning the front group writes
+    /// SensorIdForBox0.ini from the receiver's scan list, and the system's close waits for the scan;
+    /// closing the dialog recreates acquisition for both receivers; choosing the other protocol
+    /// saves it and closes the program.</summary>
     [Fact]
     public void ConfigDialogScansRecreatesAcquisitionAndSwitchingProtocolCloses()
     {
         using (Rig rig = new Rig(2, "UDP"))
+        using (UdpClient host = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
         {
             rig.WaitForSensors();
             rig.Ask("click btConfig", "clicking: ");
+            foreach (string box in new[] { "0", "1" })
+            {
+                rig.Ask("type FormConfig cBCom" + box + " /nonexistent/COM9", "typed: ");
+                rig.Ask("click FormConfig btScan" + box, "clicking: ");
+                Assert.Equal("notice: 端口打开失败！", rig.WaitFor("notice: ", 5000));
+                Assert.Equal("enabled: True,True,True,True,True,True", rig.Ask("enabled FormConfig btScan0 btScan1 cBCom0 cBCom1 rbFront rbBack", "enabled: "));
+            }
+            rig.Ask("click FormConfig btFindReceive", "clicking: ");
+            host.Send(Encoding.ASCII.GetBytes("T"), 1, new IPEndPoint(IPAddress.Loopback, 2101));
             rig.Ask("click FormConfig btScan0", "clicking: ");
             rig.WaitUntil(() => rig.Log(0).Contains("AT+SCAN=1"), 5000, "scan command");
+            Assert.Equal("closing: 2", rig.Ask("close FormConfig", "closing: "));
             rig.Ask("click FormConfig btScan0", "clicking: ");
             string[] expected = Rig.BoxAddresses0.Concat(Enumerable.Repeat("EC0D30001610", 4)).ToArray();
             rig.WaitUntil(() => File.ReadAllLines(Rig.IniPath("SensorIdForBox0.ini")).SequenceEqual(expected), 15000, "SensorIdForBox0.ini from the scan");

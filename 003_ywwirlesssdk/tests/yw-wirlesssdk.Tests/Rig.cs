@@ -29,10 +29,10 @@ sealed class Rig : IDisposable
     private readonly string m_Temp = Path.Combine(Path.GetTempPath(), "yw-" + Guid.NewGuid().ToString("N"));
     private Process m_Child;
 
-    public Rig(int receiverCount, string protocol)
+    public Rig(int receiverCount, string protocol, string refreshTime = "0.1")
     {
         File.WriteAllText(IniPath("System.ini"), "[NetworkProtocol]\nValue=" + protocol + "\n[Remote]\nIP=127.0.0.1\n[SensorDataSendInterval]\nvalue=100\n"
-            + "[ScreenRefreshTime]\nvalue=0.1\n" + string.Concat(new[] { 0, 1, 2, 3, 8, 9, 10, 11 }.Select(i => "[Emg" + i + "]\nEnable=True\n")));
+            + "[ScreenRefreshTime]\nvalue=" + refreshTime + "\n" + string.Concat(new[] { 0, 1, 2, 3, 8, 9, 10, 11 }.Select(i => "[Emg" + i + "]\nEnable=True\n")));
         File.WriteAllText(IniPath("SensorIdForBox0.ini"), string.Join("\r\n", BoxAddresses0));
         File.WriteAllText(IniPath("SensorIdForBox1.ini"), string.Join("\r\n", BoxAddresses1));
         Directory.CreateDirectory(m_Temp);

@@ -11,7 +11,8 @@ using Xunit;
 public class StartTests
 {
     /// <summary>
-    /// S1 with no receiver: the program's own entry point shows the notice, FormMain still reaches
+    /// S1 with no receiver (a serial port that is not one, and names no manufacturer): the
+    /// program's own entry point shows the notice, FormMain still reaches
     /// its window, and closing it writes System.ini. Runs in a child process started from the
     /// output folder, because the program reads its settings beside Application.StartupPath.
     /// </summary>
@@ -28,7 +29,7 @@ public class StartTests
             StandardOutputEncoding = Encoding.UTF8,
             WorkingDirectory = dir,
         };
-        start.EnvironmentVariables.Remove("WMI_PNP_ENTITIES");
+        start.EnvironmentVariables["WMI_PNP_ENTITIES"] = "Communications Port (COM1)";
         start.EnvironmentVariables["MONO_IOMAP"] = "all";
         string output;
         using (Process child = Process.Start(start))

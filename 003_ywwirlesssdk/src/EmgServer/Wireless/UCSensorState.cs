@@ -125,9 +125,9 @@ namespace EmgServer.Wireless
                 //电量
                 if (batteries[i] >= 1)
                 {
-                    // A value of 1 or more is written back as 0 into the caller's array, so it
-                    // draws an empty bar.
-                    batteries[i] = 0;
+                    // A value of 1 or more is written back as 1 into the caller's array, so it
+                    // draws a full bar.
+                    batteries[i] = 1;
                 }
                 // The fill is pushed down by (1 - battery) of the frame height so the bar grows
                 // upward. With a 21.25 cell and 0.4, the frame is 10.625 tall, the fill starts
