@@ -90,9 +90,9 @@ namespace Other
             try{
 
                 if (value.Count == 0) return -2000;
-                // If NotIsZero skips every entry, this starting value of 99999999 is what gets
-                // returned.
-                double min = 99999999;
+                // If NotIsZero skips every entry, this starting value of double.MaxValue is what
+                // gets returned.
+                double min = double.MaxValue;
                 for (int i = 0; i < value.Count; i++)
                 {
                     if (NotIsZero)
@@ -122,8 +122,7 @@ namespace Other
             try 
 	{	        
                 if (value.Count == 0) return -2000;
-                // Starting from the first element means any range of values is handled, unlike
-                // Min's fixed starting value.
+                // Starting from the first element means any range of values is handled.
                 double max = value[0];
                 for (int i = 0; i < value.Count; i++)
                     if (value[i] > max) max = Convert.ToDouble( value[i]);

@@ -33,8 +33,8 @@ namespace yw_wirlesssdk
         {
             InitializeComponent();
 
-            // DataReceived runs on a thread-pool thread and appends to textBoxMain directly. With
-            // this check left on, that write throws InvalidOperationException under the debugger.
+            // DataReceived runs on a thread-pool thread and hands its text to the UI thread with
+            // BeginInvoke, so the scan loop's clear and read of textBoxMain never race it.
             Control.CheckForIllegalCrossThreadCalls = false;
 
             if (m_TempBuffers == null)
@@ -69,7 +69,7 @@ namespace yw_wirlesssdk
                 m_AllBuffers.Add(m_TempBuffers[i]);
                 tempBuffers[i] = m_TempBuffers[i];
             }
-            this.textBoxMain.Text += Encoding.UTF8.GetString(tempBuffers);
+            this.BeginInvoke(new Action(() => this.textBoxMain.Text += Encoding.UTF8.GetString(tempBuffers)));
         }
         /// <summary>
         /// Busy-waits while pumping messages, so the scan loop can see serial text arrive and a
@@ -706,7 +706,7 @@ namespace yw_wirlesssdk
                         string deviceName = fullPortInfo.Substring(0, index);
                         string comPort = fullPortInfo.Substring(index + 1, fullPortInfo.Length - index - 2);
 
-                        string tempStr= queryObj.Properties["Manufacturer"].Value.ToString();
+                        string tempStr= Convert.ToString(queryObj.Properties["Manufacturer"].Value);
 
                         string tempS = deviceName;
                         //先查找CP210x

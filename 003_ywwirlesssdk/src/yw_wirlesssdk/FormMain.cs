@@ -401,7 +401,10 @@ namespace yw_wirlesssdk
             }
             else if (commandString.IndexOf("T") >= 0)//停止发送
             {
-                m_GettingDatasByDordeTia.StopReceving();
+                if (m_GettingDatasByDordeTia != null)
+                {
+                    m_GettingDatasByDordeTia.StopReceving();
+                }
                 m_IsReadySendingData = false;
 
                 lbCurrentStateForDataTransmission.Text = "肌电停止发送数据！";
@@ -440,6 +443,7 @@ namespace yw_wirlesssdk
                         }
                         catch
                         {
+                            m_TcpClientForNetworkCommandByTCP.Close();
                             m_NetworkStreamForNetworkCommandByTCP = null;
                             m_TcpClientForNetworkCommandByTCP = null;
                         }
@@ -467,6 +471,7 @@ namespace yw_wirlesssdk
                         }
                         catch
                         {
+                            m_TcpClientForNetworkCommandByTCP.Close();
                             m_NetworkStreamForNetworkCommandByTCP = null;
                             m_TcpClientForNetworkCommandByTCP = null;
                         }
@@ -483,6 +488,7 @@ namespace yw_wirlesssdk
                         }
                         catch
                         {
+                            m_TcpClientForEmgByTCP.Close();
                             m_NetworkStreamForEmgByTCP = null;
                             m_TcpClientForEmgByTCP = null;
                             lbCurrentStateForNetwork.Text = "肌电网络连接失败！";
@@ -498,6 +504,7 @@ namespace yw_wirlesssdk
                         }
                         catch
                         {
+                            m_TcpClientForEmgByTCP.Close();
                             m_NetworkStreamForEmgByTCP = null;
                             m_TcpClientForEmgByTCP = null;
                             lbCurrentStateForNetwork.Text = "肌电网络连接失败！";
@@ -687,6 +694,13 @@ namespace yw_wirlesssdk
             {
                 m_TcpClientForEmgByTCP.Close();
                 m_TcpClientForEmgByTCP = null;
+            }
+            if (m_TcpClientForNetworkCommandByTCP != null)
+            {
+                // Closing the client also closes its stream.
+                m_TcpClientForNetworkCommandByTCP.Close();
+                m_TcpClientForNetworkCommandByTCP = null;
+                m_NetworkStreamForNetworkCommandByTCP = null;
             }
 
             if (m_AsyncUdpClientForEmgByUDP != null)
@@ -911,16 +925,19 @@ namespace yw_wirlesssdk
             // Low-pass uses only the upper cutoff Fc2; high-pass uses only the lower cutoff Fc1.
             if (cBFilterType.Text == "低通")
             {
+                numericUpDownButterN.Enabled = true;
                 numericUpDownFc1.Enabled = false;
                 numericUpDownFc2.Enabled = true;
             }
             else if (cBFilterType.Text == "高通")
             {
+                numericUpDownButterN.Enabled = true;
                 numericUpDownFc1.Enabled = true;
                 numericUpDownFc2.Enabled = false;
             }
             else if (cBFilterType.Text == "带通")
             {
+                numericUpDownButterN.Enabled = true;
                 numericUpDownFc1.Enabled = true;
                 numericUpDownFc2.Enabled = true;
             }

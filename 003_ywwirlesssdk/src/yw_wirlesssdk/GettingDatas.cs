@@ -329,12 +329,12 @@ namespace yw_wirlesssdk
             {
                 // sensorId is 1-based across receivers: 1..N goes to receiver 0 and N+1..2N to
                 // receiver 1, as a local ID. For example, with N = 8, ID 11 becomes sensor 3 on
-                // receiver 1. IDs beyond 2N are ignored.
-                if (sensorId >= 1 && sensorId <= m_ChannelCountPerBoxForSensor)
+                // receiver 1. IDs beyond 2N, or of a receiver not present, are ignored.
+                if (i == 0 && sensorId >= 1 && sensorId <= m_ChannelCountPerBoxForSensor)
                 {
                     m_ReadSensors[0].DisConnectSensor(sensorId);
                 }
-                else if (sensorId > m_ChannelCountPerBoxForSensor && sensorId <= m_ChannelCountPerBoxForSensor * 2)
+                else if (i == 1 && sensorId > m_ChannelCountPerBoxForSensor && sensorId <= m_ChannelCountPerBoxForSensor * 2)
                 {
                     m_ReadSensors[1].DisConnectSensor(sensorId - m_ChannelCountPerBoxForSensor);
                 }

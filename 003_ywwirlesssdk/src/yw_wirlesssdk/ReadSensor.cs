@@ -1323,8 +1323,8 @@ namespace yw_wirlesssdk
         /// Runs on the serial port's event thread. Appends every byte read to m_List_AllBuffers,
         /// splits that buffer into complete CR LF framed messages, routes each message by its
         /// header, drops the consumed bytes, then parses the per-channel buffers. Any exception is
-        /// swallowed, so a malformed message only loses the current pass and the bytes still in the
-        /// buffer are retried on the next event.
+        /// swallowed. The complete messages of the failed pass are dropped as well, so a malformed
+        /// message is not parsed again on every later event.
         /// </summary>
         public void m_SerialPort_DataReceived(Object sender, SerialDataReceivedEventArgs e)
         {   
@@ -1470,6 +1470,7 @@ namespace yw_wirlesssdk
                 {
                     Int32 tempLastPos = m_EndSignPoses[m_EndSignPoses.Count - 1];
                     m_List_AllBuffers.RemoveRange(0, tempLastPos + 1);
+                    m_EndSignPoses.Clear();
                 }
                 // m_DataFormat is set to "244D" when the field is declared and is never changed,
                 // so every packet goes through the 244D parser.
@@ -1485,7 +1486,11 @@ namespace yw_wirlesssdk
             }
             catch
             {
-
+                if (m_EndSignPoses.Count > 0)
+                {
+                    m_List_AllBuffers.RemoveRange(0, m_EndSignPoses[m_EndSignPoses.Count - 1] + 1);
+                    m_EndSignPoses.Clear();
+                }
             }
         }    
         public void SendStartReceiveCommand(Int32 boxId, Boolean isEnableFlash)

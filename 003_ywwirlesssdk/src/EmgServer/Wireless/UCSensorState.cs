@@ -109,7 +109,7 @@ namespace EmgServer.Wireless
             }
             for (int i = 0; i < sensorCount; i++)
             {
-                g.DrawRectangle(new Pen(Color.Tomato, 1), m_RectangleFForSensorPoses[i].X, m_RectangleFForSensorPoses[i].Y, m_RectangleFForSensorPoses[i].Width, m_RectangleFForSensorPoses[i].Height);
+                g.DrawRectangle(Pens.Tomato, m_RectangleFForSensorPoses[i].X, m_RectangleFForSensorPoses[i].Y, m_RectangleFForSensorPoses[i].Width, m_RectangleFForSensorPoses[i].Height);
                 //wifi画
                 g.DrawImage(m_ImageForWifis[wifiIntensities[i]], m_RectangleFForSensorPoses[i].X + m_RectangleFForSensorPoses[i].Width / 3 + 4, m_RectangleFForSensorPoses[i].Y + (int)(m_RectangleFForSensorPoses[i].Height * 0.1F) + 7, m_RectangleFForSensorPoses[i].Width * 0.3F, m_RectangleFForSensorPoses[i].Height * 0.3F);
                 //图片
@@ -121,7 +121,7 @@ namespace EmgServer.Wireless
                 {
                     g.DrawImage(m_ImageForSelects[1], m_RectangleFForSensorPoses[i].X + m_RectangleFForSensorPoses[i].Width / 3 - 25, m_RectangleFForSensorPoses[i].Y + (int)(m_RectangleFForSensorPoses[i].Height * 0.1F) + 25, m_RectangleFForSensorPoses[i].Width * 0.3F, m_RectangleFForSensorPoses[i].Height * 0.3F);
                 }
-                g.DrawRectangle(new Pen(Color.Black, 1), m_RectangleFForSensorPoses[i].X + (int)(m_RectangleFForSensorPoses[i].Width * 0.67F) + 10, m_RectangleFForSensorPoses[i].Y + (int)(m_RectangleFForSensorPoses[i].Height * 0.2F), m_RectangleFForSensorPoses[i].Width * 0.15F, (int)(m_RectangleFForSensorPoses[i].Height * 0.5F));
+                g.DrawRectangle(Pens.Black, m_RectangleFForSensorPoses[i].X + (int)(m_RectangleFForSensorPoses[i].Width * 0.67F) + 10, m_RectangleFForSensorPoses[i].Y + (int)(m_RectangleFForSensorPoses[i].Height * 0.2F), m_RectangleFForSensorPoses[i].Width * 0.15F, (int)(m_RectangleFForSensorPoses[i].Height * 0.5F));
                 //电量
                 if (batteries[i] >= 1)
                 {
@@ -153,11 +153,13 @@ namespace EmgServer.Wireless
                 }
             }
             //id
+            Font font = new Font("宋体", 10);
             for (int i = 0; i < sensorCount; i++)
             {
                 // Shows the one-based number with two digits, 01 to 16.
-                g.DrawString((i + 1).ToString("00"), new Font("宋体", 10), Brushes.Blue, m_RectangleFForSensorPoses[i].X + 5, m_RectangleFForSensorPoses[i].Y + 10);
+                g.DrawString((i + 1).ToString("00"), font, Brushes.Blue, m_RectangleFForSensorPoses[i].X + 5, m_RectangleFForSensorPoses[i].Y + 10);
             }
+            font.Dispose();
             g.Dispose();
             g = null;
             if (this.BackgroundImage != null)
