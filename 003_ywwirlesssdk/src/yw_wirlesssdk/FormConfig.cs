@@ -33,8 +33,8 @@ namespace yw_wirlesssdk
         {
             InitializeComponent();
 
-            // DataReceived runs on a thread-pool thread and appends to textBoxMain directly. With
-            // this check left on, that write throws InvalidOperationException under the debugger.
+            // DataReceived runs on a thread-pool thread and hands its text to the UI thread with
+            // BeginInvoke, so the scan loop's clear and read of textBoxMain never race it.
             Control.CheckForIllegalCrossThreadCalls = false;
 
             if (m_TempBuffers == null)
@@ -73,7 +73,7 @@ namespace yw_wirlesssdk
                     m_AllBuffers.Add(m_TempBuffers[i]);
                     tempBuffers[i] = m_TempBuffers[i];
                 }
-                this.textBoxMain.Text += Encoding.UTF8.GetString(tempBuffers);
+                this.BeginInvoke(new Action(() => this.textBoxMain.Text += Encoding.UTF8.GetString(tempBuffers)));
             }
             catch
             {
