@@ -12,7 +12,8 @@ using yw_wirlesssdk;
 
 /// <summary>
 /// The rules the jobs rest on, on the program's own objects in this process: GetEmgDatas over
-/// buffers as ReadSensor fills them, and ReadSensor's parsing of receiver replies. The objects are
+/// buffers as ReadSensor fills them, ReadSensor's parsing of receiver replies, and the status
+/// strip's battery bars. The objects are
 /// made without their constructors (which open ports and read settings beside the program) and
 /// given the state the constructors would.
 /// </summary>
@@ -207,6 +208,21 @@ public class RulesTests
         {
             socat.Kill();
             socat.WaitForExit();
+        }
+    }
+
+    /// <summary>A full battery (1) is drawn as a full bar, and the caller's value stays 1.</summary>
+    [Fact]
+    public void StatusStripKeepsAFullBatteryFull()
+    {
+        using (EmgServer.Wireless.UCSensorState strip = new EmgServer.Wireless.UCSensorState { Width = 400, Height = 40 })
+        {
+            // The icons as the program loads them beside itself (blank, as they ship).
+            foreach (string icons in new[] { "m_ImageForWifis", "m_ImageForSelects" })
+                typeof(EmgServer.Wireless.UCSensorState).GetField(icons, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(strip, Enumerable.Range(0, 4).Select(i => new System.Drawing.Bitmap(1, 1)).ToArray<System.Drawing.Image>());
+            float[] batteries = { 1f, 0.5f };
+            strip.Drawing(2, new[] { 3, 3 }, new[] { 0, 0 }, batteries);
+            Assert.Equal(new[] { 1f, 0.5f }, batteries);
         }
     }
 }
