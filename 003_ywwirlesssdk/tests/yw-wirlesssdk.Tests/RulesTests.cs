@@ -225,4 +225,22 @@ public class RulesTests
             Assert.Equal(new[] { 1f, 0.5f }, batteries);
         }
     }
+
+    /// <summary>The first-time frame after X for a slot whose timing reply failed (offset still
+    /// 999999999999) is taken off the buffer, leaves that slot's NeedDel at -1, and the next
+    /// buffer's frame is still read.</summary>
+    [Fact]
+    public void FirstTimeFrameOfASlotWithoutTimingIsConsumed()
+    {
+        List<byte>[] buffers = Enumerable.Range(0, 8).Select(i => new List<byte>()).ToList().ToArray();
+        buffers[0].AddRange(new byte[] { 0x40, 0x54, 0x31, 0, 1, 0, 5 });
+        buffers[1].AddRange(new byte[] { 0x40, 0x54, 0x32, 0, 1, 0, 5 });
+        ReadSensor reader = Make<ReadSensor>("m_List_ChannelDatas", buffers, "m_ChannelCountPerBox", 8, "m_DataSampleRate", 1000,
+            "m_IsTimeHasArriveds", new bool[8], "m_TimeFirstForEveryEmgChannels", new long[8], "m_NeedDelDataCounts", Enumerable.Repeat(-1, 8).ToArray(),
+            "m_TimeDifferenceForEverySensorChannels", new long[] { 999999999999, 7, 0, 0, 0, 0, 0, 0 }, "m_MaxTimeDifferenceForEverySensorChannel", 7L,
+            "m_IsAllChannelsDataReceiving", false);
+        typeof(ReadSensor).GetMethod("GetDataFromChannelForEmgBuffersFor244D", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reader, null);
+        Assert.Empty(buffers[0]);
+        Assert.Equal(new[] { -1, 1005 }, reader.m_NeedDelDataCounts.Take(2));
+    }
 }
