@@ -188,7 +188,7 @@ namespace yw_wirlesssdk
             List<string> ids = new List<string>();
             string[] srs;
             //AT + SCAN = 1
-            int tempSnsor0 = -1;
+            int tempSensor0 = -1;
             bool isAdd0 = false;
 
             int state = 0;
@@ -216,7 +216,7 @@ namespace yw_wirlesssdk
 
                 // Each CRLF-terminated line from the receiver is checked on its own for "EMG".
                 srs = textBoxMain.Text.Split(new string[] { "\r\n" }, StringSplitOptions.None);//拆分
-                tempSnsor0 = -1;
+                tempSensor0 = -1;
                 isAdd0 = false;
                 for (int i = 0; i < srs.Length; i++)
                 {
@@ -228,23 +228,23 @@ namespace yw_wirlesssdk
                             // The two-digit form is tried first. For "EMG1," the text "1," fails
                             // to convert and the catch retries with one digit. So "EMG03" gives 3
                             // and "EMG1," gives 1.
-                            tempSnsor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 2));
+                            tempSensor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 2));
                         }
                         catch
                         {
-                            tempSnsor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 1));
+                            tempSensor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 1));
                         }
 
                         // Only sensors in the selected bank are kept (1–8 front, 9–16 back); all
                         // others are ignored.
-                        if (tempSnsor0 >= 1 && tempSnsor0 <= 8 && this.rbFront.Checked)
+                        if (tempSensor0 >= 1 && tempSensor0 <= 8 && this.rbFront.Checked)
                         {
                             isAdd0 = false;
                             for (int j = 0; j < ids.Count; j++)
                             {
                                 // Entries are keyed by their two-digit prefix, so the first ID
                                 // seen for a channel wins across all passes.
-                                if (ids[j].Substring(0, 2) == tempSnsor0.ToString("00"))
+                                if (ids[j].Substring(0, 2) == tempSensor0.ToString("00"))
                                 {
                                     isAdd0 = true;
                                     break;
@@ -255,15 +255,15 @@ namespace yw_wirlesssdk
                                 // Stored as a two-digit channel plus the 12 characters after the
                                 // first ",0,". Channel 3 gives "03" followed by 12 ID characters,
                                 // 14 in all.
-                                ids.Add(tempSnsor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
+                                ids.Add(tempSensor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
                             }
                         }
-                        else if (tempSnsor0 >= 9 && tempSnsor0 <= 16 && this.rbBack.Checked)
+                        else if (tempSensor0 >= 9 && tempSensor0 <= 16 && this.rbBack.Checked)
                         {
                             isAdd0 = false;
                             for (int j = 0; j < ids.Count; j++)
                             {
-                                if (ids[j].Substring(0, 2) == tempSnsor0.ToString("00"))
+                                if (ids[j].Substring(0, 2) == tempSensor0.ToString("00"))
                                 {
                                     isAdd0 = true;
                                     break;
@@ -271,7 +271,7 @@ namespace yw_wirlesssdk
                             }
                             if (!isAdd0)
                             {
-                                ids.Add(tempSnsor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
+                                ids.Add(tempSensor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
                             }
                         }
 
@@ -290,7 +290,7 @@ namespace yw_wirlesssdk
 
             string tempString = "";
             isAdd0 = false;
-            tempSnsor0 = -1;
+            tempSensor0 = -1;
             if (ids.Count > 0 && this.rbFront.Checked)
             {
                 //把不足8个的补充到8个EC0D30001610
@@ -298,10 +298,10 @@ namespace yw_wirlesssdk
                 for (int i = 0; i < 8; i++)
                 {
                     isAdd0 = false;
-                    tempSnsor0 = 0;
-                    for (; tempSnsor0 < ids.Count; tempSnsor0++)
+                    tempSensor0 = 0;
+                    for (; tempSensor0 < ids.Count; tempSensor0++)
                     {
-                        if (Convert.ToInt32(ids[tempSnsor0].Substring(0, 2)) - 1 == i)
+                        if (Convert.ToInt32(ids[tempSensor0].Substring(0, 2)) - 1 == i)
                         {
                             isAdd0 = true;
                             break;
@@ -309,7 +309,7 @@ namespace yw_wirlesssdk
                     }
                     if (isAdd0)
                     {
-                        tempString += ids[tempSnsor0].Substring(2, ids[tempSnsor0].Length - 2) + "\r\n";
+                        tempString += ids[tempSensor0].Substring(2, ids[tempSensor0].Length - 2) + "\r\n";
                     }
                     else
                     {
@@ -325,10 +325,10 @@ namespace yw_wirlesssdk
                 for (int i = 8; i < 16; i++)
                 {
                     isAdd0 = false;
-                    tempSnsor0 = 0;
-                    for (; tempSnsor0 < ids.Count; tempSnsor0++)
+                    tempSensor0 = 0;
+                    for (; tempSensor0 < ids.Count; tempSensor0++)
                     {
-                        if (Convert.ToInt32(ids[tempSnsor0].Substring(0, 2)) - 1 == i)
+                        if (Convert.ToInt32(ids[tempSensor0].Substring(0, 2)) - 1 == i)
                         {
                             isAdd0 = true;
                             break;
@@ -336,7 +336,7 @@ namespace yw_wirlesssdk
                     }
                     if (isAdd0)
                     {
-                        tempString += ids[tempSnsor0].Substring(2, ids[tempSnsor0].Length - 2) + "\r\n";
+                        tempString += ids[tempSensor0].Substring(2, ids[tempSensor0].Length - 2) + "\r\n";
                     }
                     else
                     {
@@ -463,7 +463,7 @@ namespace yw_wirlesssdk
             List<string> ids = new List<string>();
             string[] srs;
             //AT + SCAN = 1
-            int tempSnsor0 = -1;
+            int tempSensor0 = -1;
             bool isAdd0 = false;
 
             int state = 0;
@@ -487,7 +487,7 @@ namespace yw_wirlesssdk
                 Application.DoEvents();
 
                 srs = textBoxMain.Text.Split(new string[] { "\r\n" }, StringSplitOptions.None);//拆分
-                tempSnsor0 = -1;
+                tempSensor0 = -1;
                 isAdd0 = false;
                 for (int i = 0; i < srs.Length; i++)
                 {
@@ -496,18 +496,18 @@ namespace yw_wirlesssdk
                     {
                         try //EMG01 和EMG1都支持
                         {
-                            tempSnsor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 2));
+                            tempSensor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 2));
                         }
                         catch
                         {
-                            tempSnsor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 1));
+                            tempSensor0 = Convert.ToInt32(srs[i].Substring(srs[i].IndexOf("EMG") + 3, 1));
                         }
-                        if (tempSnsor0 >= 1 && tempSnsor0 <= 8 && this.rbFront.Checked)
+                        if (tempSensor0 >= 1 && tempSensor0 <= 8 && this.rbFront.Checked)
                         {
                             isAdd0 = false;
                             for (int j = 0; j < ids.Count; j++)
                             {
-                                if (ids[j].Substring(0, 2) == tempSnsor0.ToString("00"))
+                                if (ids[j].Substring(0, 2) == tempSensor0.ToString("00"))
                                 {
                                     isAdd0 = true;
                                     break;
@@ -515,15 +515,15 @@ namespace yw_wirlesssdk
                             }
                             if (!isAdd0)
                             {
-                                ids.Add(tempSnsor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
+                                ids.Add(tempSensor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
                             }
                         }
-                        else if (tempSnsor0 >= 9 && tempSnsor0 <= 16 && this.rbBack.Checked)
+                        else if (tempSensor0 >= 9 && tempSensor0 <= 16 && this.rbBack.Checked)
                         {
                             isAdd0 = false;
                             for (int j = 0; j < ids.Count; j++)
                             {
-                                if (ids[j].Substring(0, 2) == tempSnsor0.ToString("00"))
+                                if (ids[j].Substring(0, 2) == tempSensor0.ToString("00"))
                                 {
                                     isAdd0 = true;
                                     break;
@@ -531,7 +531,7 @@ namespace yw_wirlesssdk
                             }
                             if (!isAdd0)
                             {
-                                ids.Add(tempSnsor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
+                                ids.Add(tempSensor0.ToString("00") + srs[i].Substring(srs[i].IndexOf(",0,") + 3, 12));
                             }
                         }
                     }
@@ -548,7 +548,7 @@ namespace yw_wirlesssdk
 
             string tempString = "";
             isAdd0 = false;
-            tempSnsor0 = -1;
+            tempSensor0 = -1;
             if (ids.Count > 0 && this.rbFront.Checked)
             {
                 //把不足8个的补充到8个EC0D30001610
@@ -556,10 +556,10 @@ namespace yw_wirlesssdk
                 for (int i = 0; i < 8; i++)
                 {
                     isAdd0 = false;
-                    tempSnsor0 = 0;
-                    for (; tempSnsor0 < ids.Count; tempSnsor0++)
+                    tempSensor0 = 0;
+                    for (; tempSensor0 < ids.Count; tempSensor0++)
                     {
-                        if (Convert.ToInt32(ids[tempSnsor0].Substring(0, 2)) - 1 == i)
+                        if (Convert.ToInt32(ids[tempSensor0].Substring(0, 2)) - 1 == i)
                         {
                             isAdd0 = true;
                             break;
@@ -567,7 +567,7 @@ namespace yw_wirlesssdk
                     }
                     if (isAdd0)
                     {
-                        tempString += ids[tempSnsor0].Substring(2, ids[tempSnsor0].Length - 2) + "\r\n";
+                        tempString += ids[tempSensor0].Substring(2, ids[tempSensor0].Length - 2) + "\r\n";
                     }
                     else
                     {
@@ -582,10 +582,10 @@ namespace yw_wirlesssdk
                 for (int i = 8; i < 16; i++)
                 {
                     isAdd0 = false;
-                    tempSnsor0 = 0;
-                    for (; tempSnsor0 < ids.Count; tempSnsor0++)
+                    tempSensor0 = 0;
+                    for (; tempSensor0 < ids.Count; tempSensor0++)
                     {
-                        if (Convert.ToInt32(ids[tempSnsor0].Substring(0, 2)) - 1 == i)
+                        if (Convert.ToInt32(ids[tempSensor0].Substring(0, 2)) - 1 == i)
                         {
                             isAdd0 = true;
                             break;
@@ -593,7 +593,7 @@ namespace yw_wirlesssdk
                     }
                     if (isAdd0)
                     {
-                        tempString += ids[tempSnsor0].Substring(2, ids[tempSnsor0].Length - 2) + "\r\n";
+                        tempString += ids[tempSensor0].Substring(2, ids[tempSensor0].Length - 2) + "\r\n";
                     }
                     else
                     {

@@ -23,7 +23,7 @@ namespace yw_wirlesssdk
             this.ucSensorState1 = new EmgServer.Wireless.UCSensorState();
             this.lbCurrentStateForDataTransmission = new System.Windows.Forms.Label();
             this.gBFilter = new System.Windows.Forms.GroupBox();
-            this.btConfirmeFilter = new CMControls.RoundButtons.RoundButton();
+            this.btConfirmFilter = new CMControls.RoundButtons.RoundButton();
             this.label9 = new System.Windows.Forms.Label();
             this.cBChannelNoForFilter = new System.Windows.Forms.ComboBox();
             this.label6 = new System.Windows.Forms.Label();
@@ -111,7 +111,7 @@ namespace yw_wirlesssdk
             // 
             // gBFilter
             // 
-            this.gBFilter.Controls.Add(this.btConfirmeFilter);
+            this.gBFilter.Controls.Add(this.btConfirmFilter);
             this.gBFilter.Controls.Add(this.label9);
             this.gBFilter.Controls.Add(this.cBChannelNoForFilter);
             this.gBFilter.Controls.Add(this.label6);
@@ -128,22 +128,22 @@ namespace yw_wirlesssdk
             this.gBFilter.TabIndex = 616;
             this.gBFilter.TabStop = false;
             // 
-            // btConfirmeFilter
+            // btConfirmFilter
             // 
-            this.btConfirmeFilter.BackColor = System.Drawing.SystemColors.ControlDark;
-            this.btConfirmeFilter.ControlState = CMControls.RoundButtons.ControlState.Normal;
-            this.btConfirmeFilter.FlatAppearance.BorderSize = 0;
-            this.btConfirmeFilter.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.btConfirmeFilter.ForeColor = System.Drawing.Color.White;
-            this.btConfirmeFilter.Location = new System.Drawing.Point(187, 13);
-            this.btConfirmeFilter.Name = "btConfirmeFilter";
-            this.btConfirmeFilter.NormalColor = System.Drawing.Color.DodgerBlue;
-            this.btConfirmeFilter.Radius = 10;
-            this.btConfirmeFilter.Size = new System.Drawing.Size(116, 23);
-            this.btConfirmeFilter.TabIndex = 638;
-            this.btConfirmeFilter.Text = "确定";
-            this.btConfirmeFilter.UseVisualStyleBackColor = false;
-            this.btConfirmeFilter.Click += new System.EventHandler(this.btConfirmeFilter_Click);
+            this.btConfirmFilter.BackColor = System.Drawing.SystemColors.ControlDark;
+            this.btConfirmFilter.ControlState = CMControls.RoundButtons.ControlState.Normal;
+            this.btConfirmFilter.FlatAppearance.BorderSize = 0;
+            this.btConfirmFilter.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btConfirmFilter.ForeColor = System.Drawing.Color.White;
+            this.btConfirmFilter.Location = new System.Drawing.Point(187, 13);
+            this.btConfirmFilter.Name = "btConfirmFilter";
+            this.btConfirmFilter.NormalColor = System.Drawing.Color.DodgerBlue;
+            this.btConfirmFilter.Radius = 10;
+            this.btConfirmFilter.Size = new System.Drawing.Size(116, 23);
+            this.btConfirmFilter.TabIndex = 638;
+            this.btConfirmFilter.Text = "确定";
+            this.btConfirmFilter.UseVisualStyleBackColor = false;
+            this.btConfirmFilter.Click += new System.EventHandler(this.btConfirmFilter_Click);
             // 
             // label9
             // 
@@ -348,6 +348,6 @@ namespace yw_wirlesssdk
         private System.Windows.Forms.Label llInfo;
         private EmgServer.Wireless.UCSensorState ucSensorState1;
         private System.Windows.Forms.Button btConfig;
-        private CMControls.RoundButtons.RoundButton btConfirmeFilter;
+        private CMControls.RoundButtons.RoundButton btConfirmFilter;
     }
 }

@@ -92,7 +92,7 @@ namespace yw_wirlesssdk
         /// <summary>
         /// 接收器串口
         /// </summary>
-        string[] m_CoumPorts = null;
+        string[] m_ComPorts = null;
 
         /// <summary>
         /// 传感器连接状态
@@ -163,10 +163,10 @@ namespace yw_wirlesssdk
 
             // The count here also fixes m_BoxCountForSensor, so ports and boxes stay paired by
             // index.
-            m_CoumPorts = new string[comPortNumbers.Count];
-            for (int i = 0; i < m_CoumPorts.Length; i++)
+            m_ComPorts = new string[comPortNumbers.Count];
+            for (int i = 0; i < m_ComPorts.Length; i++)
             {
-                m_CoumPorts[i] = comPortNumbers[i];
+                m_ComPorts[i] = comPortNumbers[i];
             }
             comPortNumbers.Clear();
             comPortNumbers = null;
@@ -307,7 +307,7 @@ namespace yw_wirlesssdk
             //---------------------
             if (m_GettingDatasByDordeTia == null)
             {
-                m_GettingDatasByDordeTia = new GettingDatas(m_BoxCountForSensor, m_CoumPorts, "", false, m_ChannelCountPerBoxForSensor, m_ScreenRefreshTime, m_SecondPerScreen, (int)m_DataSampleRate);
+                m_GettingDatasByDordeTia = new GettingDatas(m_BoxCountForSensor, m_ComPorts, "", false, m_ChannelCountPerBoxForSensor, m_ScreenRefreshTime, m_SecondPerScreen, (int)m_DataSampleRate);
                 m_GettingDatasByDordeTia.EnableSensors(m_IsSensorSelecteds);
                 // The timer passes this selection back to EnableSensors on every tick, so later
                 // changes in the control reach acquisition within about 500 ms.
@@ -377,7 +377,7 @@ namespace yw_wirlesssdk
                 // check.
                 if (m_GettingDatasByDordeTia != null)
                 {
-                    m_GettingDatasByDordeTia.StartReceving(ref this.lbCurrentStateForDataTransmission, false);
+                    m_GettingDatasByDordeTia.StartReceiving(ref this.lbCurrentStateForDataTransmission, false);
                 }
                 m_IsReadySendingData = true;
                 m_IsStartSendingData = false;
@@ -403,7 +403,7 @@ namespace yw_wirlesssdk
             {
                 if (m_GettingDatasByDordeTia != null)
                 {
-                    m_GettingDatasByDordeTia.StopReceving();
+                    m_GettingDatasByDordeTia.StopReceiving();
                 }
                 m_IsReadySendingData = false;
 
@@ -527,15 +527,15 @@ namespace yw_wirlesssdk
         /// <summary>
         /// UDP网络指令接收线程是否运行
         /// </summary>
-        bool m_IsReceivcingEmgCommand = false;
+        bool m_IsReceivingEmgCommand = false;
 
         /// <summary>
         /// 用于接收UDP网络指令
         /// </summary>
         private void FunctionForEmgCommandByUDP()
         {
-            m_IsReceivcingEmgCommand = true;
-            while (m_IsReceivcingEmgCommand)
+            m_IsReceivingEmgCommand = true;
+            while (m_IsReceivingEmgCommand)
             {
                 if (m_AsyncUdpClientForEmgByUDP != null)
                 {
@@ -549,7 +549,7 @@ namespace yw_wirlesssdk
                         {
                             if (m_GettingDatasByDordeTia != null)
                             {
-                                m_GettingDatasByDordeTia.StartReceving(ref this.lbCurrentStateForDataTransmission, false);
+                                m_GettingDatasByDordeTia.StartReceiving(ref this.lbCurrentStateForDataTransmission, false);
                             }
                             m_IsReadySendingData = true;
                             m_IsStartSendingData = true;
@@ -562,7 +562,7 @@ namespace yw_wirlesssdk
                             // Acquisition is null while the config dialog is open.
                             if (m_GettingDatasByDordeTia != null)
                             {
-                                m_GettingDatasByDordeTia.StopReceving();
+                                m_GettingDatasByDordeTia.StopReceiving();
                             }
                             m_IsReadySendingData = false;
                             m_IsStartSendingData = false;
@@ -594,8 +594,8 @@ namespace yw_wirlesssdk
             m_IsReadingEmgData = true;
             // Samples per period: 0.1 s × 1000 Hz = 100, so 16 channels give a 16×100 block. The
             // size is fixed when the thread starts, so a changed refresh time needs a restart.
-            int ponitCountForReadEMGData = (int)(m_ScreenRefreshTime * m_DataSampleRate);
-            float[,] emgDatasForOnePeriod = new float[m_ChannelCountMaximumForSensor, ponitCountForReadEMGData];
+            int pointCountForReadEMGData = (int)(m_ScreenRefreshTime * m_DataSampleRate);
+            float[,] emgDatasForOnePeriod = new float[m_ChannelCountMaximumForSensor, pointCountForReadEMGData];
             string emgDataStringForOnePeriod = "";
             string emgDataStringForOneRow = "";
             while (m_IsReadingEmgData)
@@ -672,7 +672,7 @@ namespace yw_wirlesssdk
             {
                 // Each flag is cleared before Abort. On .NET Framework, Abort raises
                 // ThreadAbortException inside the thread.
-                m_IsReceivcingEmgCommand = false;
+                m_IsReceivingEmgCommand = false;
                 m_ThreadForEmgCommand.Abort();
                 m_ThreadForEmgCommand = null;
             }
@@ -763,9 +763,9 @@ namespace yw_wirlesssdk
             {
                 m_FilterTypes = null;
             }
-            if (m_CoumPorts != null)
+            if (m_ComPorts != null)
             {
-                m_CoumPorts = null;
+                m_ComPorts = null;
             }
             if (m_IsSensorConnecteds != null)
             {
@@ -953,7 +953,7 @@ namespace yw_wirlesssdk
             }
         }
 
-        private void btConfirmeFilter_Click(object sender, EventArgs e)
+        private void btConfirmFilter_Click(object sender, EventArgs e)
         {
             // Only band-pass checks the order: 30–499 is accepted, 499–30 or 100–100 is rejected.
             if (numericUpDownFc1.Value >= numericUpDownFc2.Value&&cBFilterType.Text=="带通")
@@ -1034,7 +1034,7 @@ namespace yw_wirlesssdk
             //重新创建数据采集
             if (m_GettingDatasByDordeTia == null)
             {
-                m_GettingDatasByDordeTia = new GettingDatas(m_BoxCountForSensor, m_CoumPorts, "", false, m_ChannelCountPerBoxForSensor, m_ScreenRefreshTime, m_SecondPerScreen, (int)m_DataSampleRate);
+                m_GettingDatasByDordeTia = new GettingDatas(m_BoxCountForSensor, m_ComPorts, "", false, m_ChannelCountPerBoxForSensor, m_ScreenRefreshTime, m_SecondPerScreen, (int)m_DataSampleRate);
             }
         }
 

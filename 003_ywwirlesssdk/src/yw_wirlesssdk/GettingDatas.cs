@@ -74,17 +74,17 @@ namespace yw_wirlesssdk
         /// <param name="comPortForSensors">每个传感器接收器的串口号</param>
         /// <param name="comPortForSyncBox">同步盒的串口号</param>
         /// <param name="enableSyncBox">是否使用同步盒</param>
-        /// <param name="channelCountPerBoxForSesnsor">每个传感器接收器的通道数</param>
+        /// <param name="channelCountPerBoxForSensor">每个传感器接收器的通道数</param>
         /// <param name="screenRefreshTime">EMG屏幕更新（即数据读取）的时间间隔，单位为秒（s）</param>
         /// <param name="secondPerScreen">秒/屏幕，1屏幕的秒数</param>
         /// <param name="dataSampleRate">每秒的数据采样次数，即每秒的采样频率（Hz）</param>
         public GettingDatas(int sensorReceiverCount, string[] comPortForSensors,
                             string comPortForSyncBox, bool enableSyncBox,
-                            int channelCountPerBoxForSesnsor, float screenRefreshTime,
+                            int channelCountPerBoxForSensor, float screenRefreshTime,
                             float secondPerScreen, int dataSampleRate)
         {
             m_ScreenRefreshTime = screenRefreshTime;
-            m_ChannelCountPerBoxForSensor = channelCountPerBoxForSesnsor;
+            m_ChannelCountPerBoxForSensor = channelCountPerBoxForSensor;
             m_DataSampleRate = dataSampleRate;
 
             if (enableSyncBox == true)
@@ -234,7 +234,7 @@ namespace yw_wirlesssdk
                     // The packet size follows the send interval, e.g. 200 -> 300 bytes. It is also
                     // stored in System.ini, so the next construction starts with the same
                     // interval.
-                    m_ReadSensors[i].m_ByteNumberPerPecket = Convert.ToInt32(m_DataSendInterval * 1.5f);
+                    m_ReadSensors[i].m_ByteNumberPerPacket = Convert.ToInt32(m_DataSendInterval * 1.5f);
                 }
 
                 Other.IniFile isSynIt = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
@@ -324,7 +324,7 @@ namespace yw_wirlesssdk
         /// 断开单个传感器
         /// </summary>
         /// <param name="sensorId">传感器的ID号</param>
-        public void DisConnetOneSensor(int sensorId)
+        public void DisConnectOneSensor(int sensorId)
         {
             for (int i = 0; i < m_ReadSensors.Length; i++)
             {
@@ -507,7 +507,7 @@ namespace yw_wirlesssdk
         /// </summary>
         /// <param name="llRecordState">接收状态显示Label</param>
         /// <param name="isEnableFlash">是否使能打开Flash功能（用于记录传感器参数值，断电传感器参数不会丢失）</param>
-        public void StartReceving(ref Label llRecordState, bool isEnableFlash)
+        public void StartReceiving(ref Label llRecordState, bool isEnableFlash)
         {
             // Order matters: detach the data handlers and stop the devices first, so no old
             // samples arrive while buffers are reset and timing is read.
@@ -653,7 +653,7 @@ namespace yw_wirlesssdk
         /// <summary>
         /// 给传感器发送停止接收数据命令
         /// </summary>
-        public void StopReceving()
+        public void StopReceiving()
         {
             for (int i = 0; i < m_ReadSensors.Length; i++)
             {

@@ -20,7 +20,7 @@ namespace yw_wirlesssdk
         public Int32 m_DataSampleRate = -1;
         private Int32 m_ChannelCountPerBox = -1;
         private Single m_VoltageK = 2.46f;
-        private Single m_VolatgeB = -5025;
+        private Single m_VoltageB = -5025;
 
         private List<Byte> m_List_AllBuffers;
         public List<Byte>[] m_List_ChannelDatas;
@@ -45,7 +45,7 @@ namespace yw_wirlesssdk
             public Single[] Batteries;
             public Boolean[] IsUseds;       
         }
-        public Int32 m_ByteNumberPerPecket = -1;
+        public Int32 m_ByteNumberPerPacket = -1;
         public Int32[] m_NeedDelDataCounts;
         private Boolean m_IsCanConnectingSensor = true;
         public Int64 m_MaxTimeDifferenceForEverySensorChannel = -1;
@@ -66,7 +66,7 @@ namespace yw_wirlesssdk
         private Int32[] m_cycleNos;
         private Int32[] m_StartIds;
         private List<Int32>[] m_EmgIdForBigs;
-        private List<Int32>[] m_EmgIdForSamlls;
+        private List<Int32>[] m_EmgIdForSmalls;
         public Boolean m_IsReadingFlash;
         private String m_DataFormat = "244D";
         private Boolean m_Is16bit;
@@ -128,12 +128,12 @@ namespace yw_wirlesssdk
                     m_EmgIdForBigs[i] = new List<Int32>();
                 }
             }
-            if (m_EmgIdForSamlls == null)
+            if (m_EmgIdForSmalls == null)
             {
-                m_EmgIdForSamlls = new List<Int32>[m_ChannelCountPerBox];
-                for (Int32 i = 0; i < m_EmgIdForSamlls.Length; i++)
+                m_EmgIdForSmalls = new List<Int32>[m_ChannelCountPerBox];
+                for (Int32 i = 0; i < m_EmgIdForSmalls.Length; i++)
                 {
-                    m_EmgIdForSamlls[i] = new List<Int32>();
+                    m_EmgIdForSmalls[i] = new List<Int32>();
                 }
             }
             if (m_StartIds == null)
@@ -160,11 +160,11 @@ namespace yw_wirlesssdk
             // 3 bytes carry two 12-bit samples, so an interval of 100 gives 150 bytes.
             if (!m_Is16bit)
             {
-                m_ByteNumberPerPecket = Convert.ToInt32(m_DataSendInterval * 1.5f);
+                m_ByteNumberPerPacket = Convert.ToInt32(m_DataSendInterval * 1.5f);
             }
             else
             {
-                m_ByteNumberPerPecket = Convert.ToInt32(m_DataSendInterval * 2f);
+                m_ByteNumberPerPacket = Convert.ToInt32(m_DataSendInterval * 2f);
             }
             if (m_StartSignPoses == null)
             {
@@ -309,7 +309,7 @@ namespace yw_wirlesssdk
                     Thread.Sleep(200);
                 }
                 m_DataSendInterval = value;
-                m_ByteNumberPerPecket = Convert.ToInt32(m_DataSendInterval * 1.5f);
+                m_ByteNumberPerPacket = Convert.ToInt32(m_DataSendInterval * 1.5f);
             }
             else if (type == "sensorDataSampleRate")
             {
@@ -804,7 +804,7 @@ namespace yw_wirlesssdk
                     for (Int32 i = 0; i < lostCount; i++)
                     {
                         dataCountTemp = 0;
-                        for (Int32 j = 0; j < m_ByteNumberPerPecket / 3; j++)
+                        for (Int32 j = 0; j < m_ByteNumberPerPacket / 3; j++)
                         {
                             tempData = new SensorData();
                             tempData.DataValue = 0;
@@ -824,7 +824,7 @@ namespace yw_wirlesssdk
                 
             }          
             Int32 counterTemp = 0;
-            for (Int32 i = 0; i < m_ByteNumberPerPecket / 2; i++)
+            for (Int32 i = 0; i < m_ByteNumberPerPacket / 2; i++)
             {
                 if (m_DataIds[channelIdForRealChannel] >= m_NeedDelDataCounts[channelIdForRealChannel])
                 {
@@ -889,16 +889,16 @@ namespace yw_wirlesssdk
                 }
                 else if (tempStartId < m_LastEmgIds[channelIdForRealChannel])
                 {
-                    m_EmgIdForSamlls[channelIdForRealChannel].Add(tempStartId);
-                    if (m_EmgIdForSamlls[channelIdForRealChannel].Count <= 1)
+                    m_EmgIdForSmalls[channelIdForRealChannel].Add(tempStartId);
+                    if (m_EmgIdForSmalls[channelIdForRealChannel].Count <= 1)
                     {
                         return;
                     }
                     for (Int32 i = 1; i > 0; i--)
                     {
-                        if (m_EmgIdForSamlls[channelIdForRealChannel][i] - m_EmgIdForSamlls[channelIdForRealChannel][i - 1] != 1)
+                        if (m_EmgIdForSmalls[channelIdForRealChannel][i] - m_EmgIdForSmalls[channelIdForRealChannel][i - 1] != 1)
                         {
-                            m_EmgIdForSamlls[channelIdForRealChannel].RemoveAt(0);
+                            m_EmgIdForSmalls[channelIdForRealChannel].RemoveAt(0);
                             return;
                         }
                     }
@@ -911,7 +911,7 @@ namespace yw_wirlesssdk
                 else
                 {
                     m_EmgIdForBigs[channelIdForRealChannel].Clear();
-                    m_EmgIdForSamlls[channelIdForRealChannel].Clear();
+                    m_EmgIdForSmalls[channelIdForRealChannel].Clear();
                     m_CurrentEmgIds[channelIdForRealChannel] = tempStartId;
                     m_LastEmgIds[channelIdForRealChannel] = m_CurrentEmgIds[channelIdForRealChannel];
                 }
@@ -929,7 +929,7 @@ namespace yw_wirlesssdk
             }
             m_IsCurrentChannelDataReceivings[channelIdForRealChannel] = true;
             Int32 tempCounter1 = 1;
-            for (Int32 i = 0; i < m_ByteNumberPerPecket / 3; i++)
+            for (Int32 i = 0; i < m_ByteNumberPerPacket / 3; i++)
             {
                 m_A = m_List_ChannelDatas[channelIdForBufferChannel][startPos + 4 + i * 3];
                 m_B = m_List_ChannelDatas[channelIdForBufferChannel][startPos + 5 + i * 3];
@@ -939,7 +939,7 @@ namespace yw_wirlesssdk
                 if ((m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1) >= m_NeedDelDataCounts[channelIdForRealChannel])
                 {
                     SensorData tempData = new SensorData();
-                    tempData.DataValue = m_VoltageK * ((m_D << 8) + m_A) + m_VolatgeB;
+                    tempData.DataValue = m_VoltageK * ((m_D << 8) + m_A) + m_VoltageB;
                     tempData.DataId = m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1;
                     m_List_SensorDatas[channelIdForRealChannel].Add(tempData);
                     m_DataCounterForPerChannels[channelIdForRealChannel] += 1;
@@ -948,7 +948,7 @@ namespace yw_wirlesssdk
                 if ((m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1) >= m_NeedDelDataCounts[channelIdForRealChannel])
                 {
                     SensorData tempData = new SensorData();
-                    tempData.DataValue = m_VoltageK * ((m_C << 8) + m_B) + m_VolatgeB;
+                    tempData.DataValue = m_VoltageK * ((m_C << 8) + m_B) + m_VoltageB;
                     tempData.DataId = m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1;
                     m_List_SensorDatas[channelIdForRealChannel].Add(tempData);
                     m_DataCounterForPerChannels[channelIdForRealChannel] += 1;
@@ -1028,7 +1028,7 @@ namespace yw_wirlesssdk
                     m_StartSignPoses.Clear();
                     // The loop bound leaves room for the look-ahead to the next header at iPos +
                     // size + 5, so the indexer stays inside the buffer.
-                    for (Int32 iPos = 0; iPos < m_List_ChannelDatas[i].Count - m_ByteNumberPerPecket - 5; iPos++)
+                    for (Int32 iPos = 0; iPos < m_List_ChannelDatas[i].Count - m_ByteNumberPerPacket - 5; iPos++)
                     {
                         if (iPos + 1 < m_List_ChannelDatas[i].Count && m_List_ChannelDatas[i][iPos] == 36 && m_List_ChannelDatas[i][iPos + 1] >= 65 && m_List_ChannelDatas[i][iPos + 1] <= 80 && firstSign == -1)
                         {
@@ -1039,11 +1039,11 @@ namespace yw_wirlesssdk
                             endSign = iPos;
                             m_T2 = endSign - firstSign;
                         }
-                        if (m_List_ChannelDatas[i][iPos] == 36 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPecket + 4] == 36 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPecket + 5] >= 65
-                            && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPecket + 5] <= 80)
+                        if (m_List_ChannelDatas[i][iPos] == 36 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPacket + 4] == 36 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPacket + 5] >= 65
+                            && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPacket + 5] <= 80)
                         {
                             m_StartSignPoses.Add(iPos);
-                            iPos = iPos + m_ByteNumberPerPecket + 3;
+                            iPos = iPos + m_ByteNumberPerPacket + 3;
                         }
                     }
                     startPos = -1;
@@ -1064,7 +1064,7 @@ namespace yw_wirlesssdk
                     if (m_StartSignPoses.Count > 0)
                     {
                         startPos = 0;
-                        Int32 lastPosInBuffer = m_StartSignPoses[m_StartSignPoses.Count - 1] + m_ByteNumberPerPecket + 3;
+                        Int32 lastPosInBuffer = m_StartSignPoses[m_StartSignPoses.Count - 1] + m_ByteNumberPerPacket + 3;
                         m_List_ChannelDatas[i].RemoveRange(startPos, lastPosInBuffer - startPos + 1);
                     }
                 }
@@ -1121,16 +1121,16 @@ namespace yw_wirlesssdk
                 }
                 else if (tempStartId < m_LastEmgIds[channelIdForRealChannel])
                 {
-                    m_EmgIdForSamlls[channelIdForRealChannel].Add(tempStartId);
-                    if (m_EmgIdForSamlls[channelIdForRealChannel].Count <= 2)
+                    m_EmgIdForSmalls[channelIdForRealChannel].Add(tempStartId);
+                    if (m_EmgIdForSmalls[channelIdForRealChannel].Count <= 2)
                     {
                         return;
                     }
                     for (Int32 i = 2; i > 0; i--)
                     {
-                        if (m_EmgIdForSamlls[channelIdForRealChannel][i] - m_EmgIdForSamlls[channelIdForRealChannel][i - 1] != 1)
+                        if (m_EmgIdForSmalls[channelIdForRealChannel][i] - m_EmgIdForSmalls[channelIdForRealChannel][i - 1] != 1)
                         {
-                            m_EmgIdForSamlls[channelIdForRealChannel].RemoveAt(0);
+                            m_EmgIdForSmalls[channelIdForRealChannel].RemoveAt(0);
                             return;
                         }
                     }
@@ -1145,7 +1145,7 @@ namespace yw_wirlesssdk
                 else
                 {
                     m_EmgIdForBigs[channelIdForRealChannel].Clear();
-                    m_EmgIdForSamlls[channelIdForRealChannel].Clear();
+                    m_EmgIdForSmalls[channelIdForRealChannel].Clear();
                     m_CurrentEmgIds[channelIdForRealChannel] = tempStartId;
                     m_LastEmgIds[channelIdForRealChannel] = m_CurrentEmgIds[channelIdForRealChannel];
                 }
@@ -1172,7 +1172,7 @@ namespace yw_wirlesssdk
             // Each 3-byte group packs two 12-bit samples. The first is the low nibble of byte 3
             // over byte 1, and the second is the high nibble of byte 3 over byte 2. Each raw value
             // becomes voltage by K*raw + B; for example, raw 2048 gives 2.46*2048 - 5025 ≈ 13 mV.
-            for (Int32 i = 0; i < m_ByteNumberPerPecket / 3; i++)
+            for (Int32 i = 0; i < m_ByteNumberPerPacket / 3; i++)
             {
                 m_A = m_List_ChannelDatas[channelIdForBufferChannel][startPos + 5 + i * 3];
                 m_B = m_List_ChannelDatas[channelIdForBufferChannel][startPos + 6 + i * 3];
@@ -1184,7 +1184,7 @@ namespace yw_wirlesssdk
                 if ((m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1) >= m_NeedDelDataCounts[channelIdForRealChannel])
                 {
                     SensorData tempData = new SensorData();
-                    tempData.DataValue = m_VoltageK * ((m_D << 8) + m_A) + m_VolatgeB;
+                    tempData.DataValue = m_VoltageK * ((m_D << 8) + m_A) + m_VoltageB;
                     tempData.DataId = m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1;
                     m_List_SensorDatas[channelIdForRealChannel].Add(tempData);
                     m_DataCounterForPerChannels[channelIdForRealChannel] += 1;
@@ -1193,7 +1193,7 @@ namespace yw_wirlesssdk
                 if ((m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1) >= m_NeedDelDataCounts[channelIdForRealChannel])
                 {
                     SensorData tempData = new SensorData();
-                    tempData.DataValue = m_VoltageK * ((m_C << 8) + m_B) + m_VolatgeB;
+                    tempData.DataValue = m_VoltageK * ((m_C << 8) + m_B) + m_VoltageB;
                     tempData.DataId = m_cycleNos[channelIdForRealChannel] * m_MaxSensorDataId * m_DataSendInterval + (m_CurrentEmgIds[channelIdForRealChannel] - 1) * m_DataSendInterval + tempCounter1;
                     m_List_SensorDatas[channelIdForRealChannel].Add(tempData);
                     m_DataCounterForPerChannels[channelIdForRealChannel] += 1;
@@ -1292,12 +1292,12 @@ namespace yw_wirlesssdk
                             endSign = iPos;
                             m_T2 = endSign - firstSign;
                         }
-                        if (iPos + m_ByteNumberPerPecket + 6 < m_List_ChannelDatas[i].Count && m_List_ChannelDatas[i][iPos] == 36 && m_List_ChannelDatas[i][iPos + 1] == 77 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPecket + 5] == 36 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPecket + 6] == 77)
+                        if (iPos + m_ByteNumberPerPacket + 6 < m_List_ChannelDatas[i].Count && m_List_ChannelDatas[i][iPos] == 36 && m_List_ChannelDatas[i][iPos + 1] == 77 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPacket + 5] == 36 && m_List_ChannelDatas[i][iPos + m_ByteNumberPerPacket + 6] == 77)
                         {
                             m_StartSignPoses.Add(iPos);
                             // Jumps to the last byte of this packet, and the loop's own increment
                             // lands on the next header.
-                            iPos = iPos + m_ByteNumberPerPecket + 4;
+                            iPos = iPos + m_ByteNumberPerPacket + 4;
                         }
                     }
                     startPos = -1;
@@ -1320,7 +1320,7 @@ namespace yw_wirlesssdk
                         startPos = 0;
                         // A packet spans from its "$" to startPos + size + 4. Removal starts at 0,
                         // so stray bytes before the first header are dropped as well.
-                        Int32 lastPosInBuffer = m_StartSignPoses[m_StartSignPoses.Count - 1] + m_ByteNumberPerPecket + 4;
+                        Int32 lastPosInBuffer = m_StartSignPoses[m_StartSignPoses.Count - 1] + m_ByteNumberPerPacket + 4;
                         m_List_ChannelDatas[i].RemoveRange(startPos, lastPosInBuffer - startPos + 1);
                     }
                 }
@@ -1648,7 +1648,7 @@ namespace yw_wirlesssdk
                 m_List_ChannelDatas[i].Clear();
                 m_List_SensorDatas[i].Clear();
                 m_EmgIdForBigs[i].Clear();
-                m_EmgIdForSamlls[i].Clear();
+                m_EmgIdForSmalls[i].Clear();
                 m_LostDataCounts[i] = 0;
                 m_CurrentEmgIds[i] = -1;
                 m_StartIds[i] = -1;
@@ -1718,13 +1718,13 @@ namespace yw_wirlesssdk
                 }
                 m_EmgIdForBigs = null;
             }
-            if (m_EmgIdForSamlls != null)
+            if (m_EmgIdForSmalls != null)
             {
-                for (Int32 i = 0; i < m_EmgIdForSamlls.Length; i++)
+                for (Int32 i = 0; i < m_EmgIdForSmalls.Length; i++)
                 {
-                    m_EmgIdForSamlls[i].Clear();
+                    m_EmgIdForSmalls[i].Clear();
                 }
-                m_EmgIdForSamlls = null;
+                m_EmgIdForSmalls = null;
             }
             if (m_StartIds != null)
             {

@@ -22,9 +22,9 @@ namespace yw_wirlesssdk
         private Int32 m_ChannelCount = -1;
         private Int32 m_DataSampleRate = -1;
         private Int32 m_DataSendInterval = 100;
-        private Int32 m_ByteNumberPerPecket = 150;
+        private Int32 m_ByteNumberPerPacket = 150;
         private Single m_VoltageK = 2.46f;
-        private Single m_VolatgeB = -5025;
+        private Single m_VoltageB = -5025;
         private List<Byte> m_List_AllBuffers = new List<Byte>();
         private Byte[] m_tempBuffers = new Byte[800000];
         private Int32[] m_StartIds;
@@ -164,16 +164,16 @@ namespace yw_wirlesssdk
                     }
                     // 数据包：包头 "$M"，下一个包头在 +N+5 处时才解析
                     Int32 lastPos = -1;
-                    for (Int32 iPos = 0; iPos + m_ByteNumberPerPecket + 6 < m_List_AllBuffers.Count; iPos++)
+                    for (Int32 iPos = 0; iPos + m_ByteNumberPerPacket + 6 < m_List_AllBuffers.Count; iPos++)
                     {
-                        if (m_List_AllBuffers[iPos] == 36 && m_List_AllBuffers[iPos + 1] == 77 && m_List_AllBuffers[iPos + m_ByteNumberPerPecket + 5] == 36 && m_List_AllBuffers[iPos + m_ByteNumberPerPecket + 6] == 77)
+                        if (m_List_AllBuffers[iPos] == 36 && m_List_AllBuffers[iPos + 1] == 77 && m_List_AllBuffers[iPos + m_ByteNumberPerPacket + 5] == 36 && m_List_AllBuffers[iPos + m_ByteNumberPerPacket + 6] == 77)
                         {
                             Int32 channel = (m_List_AllBuffers[iPos + 2] & 0x0F) - 1;
                             if (channel >= 0 && channel < m_ChannelCount)
                             {
                                 AddDatas(channel, iPos);
                             }
-                            lastPos = iPos + m_ByteNumberPerPecket + 4;
+                            lastPos = iPos + m_ByteNumberPerPacket + 4;
                             iPos = lastPos;
                         }
                     }
@@ -212,13 +212,13 @@ namespace yw_wirlesssdk
             {
                 AddData(channel, m_NextDataIds[channel], 0);
             }
-            for (Int32 i = 0; i < m_ByteNumberPerPecket / 3; i++)
+            for (Int32 i = 0; i < m_ByteNumberPerPacket / 3; i++)
             {
                 Byte a = m_List_AllBuffers[startPos + 5 + i * 3];
                 Byte b = m_List_AllBuffers[startPos + 6 + i * 3];
                 Byte f = m_List_AllBuffers[startPos + 7 + i * 3];
-                AddData(channel, dataId + i * 2, m_VoltageK * (((f & 0x0F) << 8) + a) + m_VolatgeB);
-                AddData(channel, dataId + i * 2 + 1, m_VoltageK * (((f >> 4) << 8) + b) + m_VolatgeB);
+                AddData(channel, dataId + i * 2, m_VoltageK * (((f & 0x0F) << 8) + a) + m_VoltageB);
+                AddData(channel, dataId + i * 2 + 1, m_VoltageK * (((f >> 4) << 8) + b) + m_VoltageB);
             }
             m_NextDataIds[channel] = dataId + m_DataSendInterval;
         }

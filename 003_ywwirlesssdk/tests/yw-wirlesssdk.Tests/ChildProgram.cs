@@ -93,7 +93,7 @@ static class ChildProgram
                 Field<NumericUpDown>(main, "numericUpDownButterN").Value = decimal.Parse(c[3]);
                 Field<NumericUpDown>(main, "numericUpDownFc1").Value = decimal.Parse(c[4]);
                 Field<NumericUpDown>(main, "numericUpDownFc2").Value = decimal.Parse(c[5]);
-                Field<Button>(main, "btConfirmeFilter").PerformClick();
+                Field<Button>(main, "btConfirmFilter").PerformClick();
                 Console.WriteLine("filtered: " + c[1]);
                 break;
             case "tray":

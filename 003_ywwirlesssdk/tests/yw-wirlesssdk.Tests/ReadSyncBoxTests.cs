@@ -26,7 +26,7 @@ public class ReadSyncBoxTests
     }
 
     /// <summary>
-    /// Streaming as GettingDatas.StartReceving leaves the box (offset normalised to 0): packets 7, 8,
+    /// Streaming as GettingDatas.StartReceiving leaves the box (offset normalised to 0): packets 7, 8,
     /// 10, 11 and 12 become samples 1..500 with zeros for the lost packet 9; packet 12 waits for
     /// the header after it.
     /// </summary>
