@@ -32,9 +32,9 @@ namespace Other
                 // does.
                 return Convert.ToDouble(Math.Pow(powsum / (value.Count), 0.5));
             }
-            catch (Exception ss)
+            catch (Exception ex)
             {
-                MessageBox.Show(ss.ToString(), "Error");
+                MessageBox.Show(ex.ToString(), "Error");
                 return -2000;
             }
         } 
@@ -53,9 +53,9 @@ namespace Other
                     sum += value[i];
                 return sum / value.Count;
             }
-            catch (Exception ss)
+            catch (Exception ex)
             {
-                MessageBox.Show(ss.ToString(), "Error");
+                MessageBox.Show(ex.ToString(), "Error");
                 return -2000;
             }
         }
@@ -74,9 +74,9 @@ namespace Other
                     sum += value[i];
                 return sum;
             }
-            catch (Exception ss)
+            catch (Exception ex)
             {
-                MessageBox.Show(ss.ToString(), "Error");
+                MessageBox.Show(ex.ToString(), "Error");
                 return -2000;
             }
         }
@@ -107,8 +107,8 @@ namespace Other
                 }
                 return min;
             }
-            catch (Exception ss){
-                MessageBox.Show(ss.ToString(), "Error");
+            catch (Exception ex){
+                MessageBox.Show(ex.ToString(), "Error");
                 return -2000;
                  }
         }
@@ -128,8 +128,8 @@ namespace Other
                     if (value[i] > max) max = Convert.ToDouble( value[i]);
                 return max;
             }
-            catch (Exception ss){
-                MessageBox.Show(ss.ToString(), "Error");
+            catch (Exception ex){
+                MessageBox.Show(ex.ToString(), "Error");
                 return -2000;
             }
         } 

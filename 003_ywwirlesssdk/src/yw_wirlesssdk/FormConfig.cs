@@ -359,19 +359,19 @@ namespace yw_wirlesssdk
             //保存数据
             if (this.textBox2.Text != "")
             {
-                int tempMac = 0;
+                int boxIndex = 0;
                 // The file index comes from the clicked button's name: btScan0 writes
                 // SensorIdForBox0.ini and any other button writes SensorIdForBox1.ini.
                 if ((sender as Button).Name.ToString() == "btScan0")
                 {
-                    tempMac = 0;
+                    boxIndex = 0;
                 }
                 else
                 {
-                    tempMac = 1;
+                    boxIndex = 1;
                 }
                 //保存发送器ID
-                System.IO.File.WriteAllText(Application.StartupPath + "\\INIFile\\SensorIdForBox" + tempMac + ".ini", this.textBox2.Text, Encoding.GetEncoding("GB2312"));
+                System.IO.File.WriteAllText(Application.StartupPath + "\\INIFile\\SensorIdForBox" + boxIndex + ".ini", this.textBox2.Text, Encoding.GetEncoding("GB2312"));
             }
             // This reports the sensors actually found, not the 8 lines after padding.
             this.llState.Text = "扫描传感器个数：" + ids.Count;
@@ -614,17 +614,17 @@ namespace yw_wirlesssdk
             //保存数据
             if (this.textBox2.Text != "")
             {
-                int tempMac = 0;
+                int boxIndex = 0;
                 if ((sender as Button).Name.ToString() == "btScan0")
                 {
-                    tempMac = 0;
+                    boxIndex = 0;
                 }
                 else
                 {
-                    tempMac = 1;
+                    boxIndex = 1;
                 }
                 //保存发送器ID
-                System.IO.File.WriteAllText(Application.StartupPath + "\\INIFile\\SensorIdForBox" + tempMac + ".ini", this.textBox2.Text, Encoding.GetEncoding("GB2312"));
+                System.IO.File.WriteAllText(Application.StartupPath + "\\INIFile\\SensorIdForBox" + boxIndex + ".ini", this.textBox2.Text, Encoding.GetEncoding("GB2312"));
             }
             this.llState.Text = "扫描传感器个数：" + ids.Count;
             ids.Clear();
@@ -718,7 +718,7 @@ namespace yw_wirlesssdk
                 cBCom3.Items.Add(str);
             }
             //分析端口信息
-            int tempul = 0;
+            int receiverCount = 0;
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
             {
                 foreach (ManagementObject queryObj in searcher.Get())
@@ -739,11 +739,11 @@ namespace yw_wirlesssdk
                         //先查找CP210x
                         if (tempS.IndexOf("CP210x")>=0)
                         {
-                            if (tempul == 0) cBCom0.Text = comPort;
-                            else if (tempul == 1) cBCom1.Text = comPort;
-                            else if (tempul == 2) cBCom2.Text = comPort;
-                            else if (tempul == 3) cBCom3.Text = comPort;
-                            tempul++;
+                            if (receiverCount == 0) cBCom0.Text = comPort;
+                            else if (receiverCount == 1) cBCom1.Text = comPort;
+                            else if (receiverCount == 2) cBCom2.Text = comPort;
+                            else if (receiverCount == 3) cBCom3.Text = comPort;
+                            receiverCount++;
                         }
                     }
                 }

@@ -98,9 +98,9 @@ namespace yw_wirlesssdk
                 m_ChannelCountPerBoxForSyncBox = 0;
             }
 
-            Other.IniFile dataSendIt = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
-            m_DataSendInterval = Convert.ToInt32(dataSendIt.Read("SensorDataSendInterval", "value", "100"));
-            dataSendIt = null;
+            Other.IniFile iniFile = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
+            m_DataSendInterval = Convert.ToInt32(iniFile.Read("SensorDataSendInterval", "value", "100"));
+            iniFile = null;
 
             m_ComPortForSensors = comPortForSensors;
 
@@ -237,8 +237,8 @@ namespace yw_wirlesssdk
                     m_ReadSensors[i].m_ByteNumberPerPacket = Convert.ToInt32(m_DataSendInterval * 1.5f);
                 }
 
-                Other.IniFile isSynIt = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
-                isSynIt.Write("SensorDataSendInterval", "value", value.ToString());
+                Other.IniFile iniFile = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
+                iniFile.Write("SensorDataSendInterval", "value", value.ToString());
             }
             //更改传感器的数据采样率
             else if (type == "sensorDataSampleRate")
@@ -251,8 +251,8 @@ namespace yw_wirlesssdk
                     m_ReadSensors[i].m_DataSampleRate = m_DataSampleRate;
                 }
 
-                Other.IniFile isSynIt = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
-                isSynIt.Write("SensorDataSampleRate", "value", value.ToString());
+                Other.IniFile iniFile = new Other.IniFile(Application.StartupPath + "\\INIFile\\System.ini");
+                iniFile.Write("SensorDataSampleRate", "value", value.ToString());
 
             }
         }
@@ -715,20 +715,20 @@ namespace yw_wirlesssdk
         /// <summary>
         /// 从3个EMG数据存储对象中采集EM数据到当前EMG数据存储矩阵，以及用于EMG屏幕更新波形显示和存储
         /// </summary>
-        /// <param name="m_CurrentTempDatas">储存当前所有道的所有数据点的二维矩阵（传递作为ref变量，方法中不需要重新赋值给此变量）</param>
+        /// <param name="currentTempDatas">储存当前所有道的所有数据点的二维矩阵（传递作为ref变量，方法中不需要重新赋值给此变量）</param>
         /// <param name="filterFc1s">滤波模式为带通滤波时低频参数的值，其他则设置为0</param>
         /// <param name="filterFc2s">滤波模式为带通滤波时高频参数的值，其他则设置为0</param>
         /// <param name="filterNs">滤波阶数参数的值</param>
         /// <param name="filterTypes">滤波类型：低通、高通、带通，其他则不滤波</param>
         /// <returns></returns>
-        public bool GetEmgDatas(float[,] m_CurrentTempDatas, double[] filterFc1s, double[] filterFc2s, int[] filterNs, string[] filterTypes)
+        public bool GetEmgDatas(float[,] currentTempDatas, double[] filterFc1s, double[] filterFc2s, int[] filterNs, string[] filterTypes)
         {
-            // Clears the caller's matrix first. This parameter hides the field of the same name.
-            for (int i = 0; i < m_CurrentTempDatas.GetLength(0); i++)
+            // Clears the caller's matrix first.
+            for (int i = 0; i < currentTempDatas.GetLength(0); i++)
             {
-                for (int j = 0; j < m_CurrentTempDatas.GetLength(1); j++)
+                for (int j = 0; j < currentTempDatas.GetLength(1); j++)
                 {
-                    m_CurrentTempDatas[i, j] = 0;
+                    currentTempDatas[i, j] = 0;
                 }
             }
 
@@ -825,7 +825,7 @@ namespace yw_wirlesssdk
                             int tempCount = 0;
                             for (int p = readDataPoints[i, j]; p < readDataPoints[i, j] + count; p++)
                             {
-                                m_CurrentTempDatas[i * m_ChannelCountPerBoxForSensor + j, tempCount] = m_ReadSensors[i].m_List_SensorDatas[j][p].DataValue;
+                                currentTempDatas[i * m_ChannelCountPerBoxForSensor + j, tempCount] = m_ReadSensors[i].m_List_SensorDatas[j][p].DataValue;
                                 tempCount++;
                             }
 
@@ -845,7 +845,7 @@ namespace yw_wirlesssdk
                             int tempCount = 0;
                             for (int p = 0; p < count; p++)
                             {
-                                m_CurrentTempDatas[i * m_ChannelCountPerBoxForSensor + j, tempCount] = 0;
+                                currentTempDatas[i * m_ChannelCountPerBoxForSensor + j, tempCount] = 0;
                                 tempCount++;
                             }
                         }
@@ -860,7 +860,7 @@ namespace yw_wirlesssdk
                         int tempCount = 0;
                         for (int p = readDataPointForSync; p < readDataPointForSync + count; p++)
                         {
-                            m_CurrentTempDatas[m_ReadSensors.Length * m_ChannelCountPerBoxForSensor + j, tempCount] =
+                            currentTempDatas[m_ReadSensors.Length * m_ChannelCountPerBoxForSensor + j, tempCount] =
                                 m_ReadSyncBox.m_List_EmgChannelDatas[j][p].DataValue;
                             tempCount++;
                         }
@@ -871,13 +871,13 @@ namespace yw_wirlesssdk
                 // Once the window is full, it slides left by one block so the newest block can be
                 // written at the end. For example, with a window of 400 and blocks of 100, samples
                 // 100..399 move to 0..299 and the new block fills 300..399.
-                if (m_CounterForFilter == (m_RawDatas[0].Length / m_CurrentTempDatas.GetLength(1)))
+                if (m_CounterForFilter == (m_RawDatas[0].Length / currentTempDatas.GetLength(1)))
                 {
-                    for (int i = 0; i < m_CurrentTempDatas.GetLength(0); i++)
+                    for (int i = 0; i < currentTempDatas.GetLength(0); i++)
                     {
-                        for (int j = 0; j < m_RawDatas[i].Length - m_CurrentTempDatas.GetLength(1); j++)
+                        for (int j = 0; j < m_RawDatas[i].Length - currentTempDatas.GetLength(1); j++)
                         {
-                            m_RawDatas[i][j] = m_RawDatas[i][m_CurrentTempDatas.GetLength(1) + j];
+                            m_RawDatas[i][j] = m_RawDatas[i][currentTempDatas.GetLength(1) + j];
                         }
                     }
                 }
@@ -886,16 +886,16 @@ namespace yw_wirlesssdk
                     m_CounterForFilter = m_CounterForFilter + 1;
                 }
 
-                for (int i = 0; i < m_CurrentTempDatas.GetLength(0); i++)
+                for (int i = 0; i < currentTempDatas.GetLength(0); i++)
                 {
-                    for (int j = 0; j < m_CurrentTempDatas.GetLength(1); j++)
+                    for (int j = 0; j < currentTempDatas.GetLength(1); j++)
                     {
                         // While the window is filling, block k (1-based) goes to the offset (k -
                         // 1) * block length. After that it always goes to the last slot.
-                        m_RawDatas[i][(m_CounterForFilter - 1) * m_CurrentTempDatas.GetLength(1) + j] = m_CurrentTempDatas[i, j];
+                        m_RawDatas[i][(m_CounterForFilter - 1) * currentTempDatas.GetLength(1) + j] = currentTempDatas[i, j];
                     }
                 }
-                for (int i = 0; i < m_CurrentTempDatas.GetLength(0); i++)
+                for (int i = 0; i < currentTempDatas.GetLength(0); i++)
                 {
                     if (filterTypes[i] == "低通")
                     {
@@ -904,10 +904,10 @@ namespace yw_wirlesssdk
 
                         // Low-pass uses filterFc2s, not filterFc1s.
                         m_FilterDatas[i] = Other.EmgMath.FilterButterLowPass(m_RawDatas[i], fc2, filterNs[i], m_DataSampleRate);
-                        int temp1 = (m_CounterForFilter - 1) * m_CurrentTempDatas.GetLength(1);
-                        for (int j = temp1; j < m_CounterForFilter * m_CurrentTempDatas.GetLength(1); j++)
+                        int temp1 = (m_CounterForFilter - 1) * currentTempDatas.GetLength(1);
+                        for (int j = temp1; j < m_CounterForFilter * currentTempDatas.GetLength(1); j++)
                         {
-                            m_CurrentTempDatas[i, j - temp1] = (float)m_FilterDatas[i][j];
+                            currentTempDatas[i, j - temp1] = (float)m_FilterDatas[i][j];
                         }
                     }
                     else if (filterTypes[i] == "高通")
@@ -920,10 +920,10 @@ namespace yw_wirlesssdk
                             fc1 = 0.2f;
                         }
                         m_FilterDatas[i] = Other.EmgMath.FilterButterHighPass(m_RawDatas[i], fc1, filterNs[i], m_DataSampleRate);
-                        int temp1 = (m_CounterForFilter - 1) * m_CurrentTempDatas.GetLength(1);
-                        for (int j = temp1; j < m_CounterForFilter * m_CurrentTempDatas.GetLength(1); j++)
+                        int temp1 = (m_CounterForFilter - 1) * currentTempDatas.GetLength(1);
+                        for (int j = temp1; j < m_CounterForFilter * currentTempDatas.GetLength(1); j++)
                         {
-                            m_CurrentTempDatas[i, j - temp1] = (float)m_FilterDatas[i][j];
+                            currentTempDatas[i, j - temp1] = (float)m_FilterDatas[i][j];
                         }
                     }
                     else if (filterTypes[i] == "带通")
@@ -944,18 +944,18 @@ namespace yw_wirlesssdk
                         // both stages.
                         m_FilterDatas[i] = Other.EmgMath.FilterButterHighPass(m_RawDatas[i], fc1, filterNs[i], m_DataSampleRate);
                         m_FilterDatas[i] = Other.EmgMath.FilterButterLowPass(m_FilterDatas[i], fc2, filterNs[i], m_DataSampleRate);
-                        int temp1 = (m_CounterForFilter - 1) * m_CurrentTempDatas.GetLength(1);
-                        for (int j = temp1; j < m_CounterForFilter * m_CurrentTempDatas.GetLength(1); j++)
+                        int temp1 = (m_CounterForFilter - 1) * currentTempDatas.GetLength(1);
+                        for (int j = temp1; j < m_CounterForFilter * currentTempDatas.GetLength(1); j++)
                         {
-                            m_CurrentTempDatas[i, j - temp1] = (float)m_FilterDatas[i][j];
+                            currentTempDatas[i, j - temp1] = (float)m_FilterDatas[i][j];
                         }
                     }
                     else
                     {
-                        int temp1 = (m_CounterForFilter - 1) * m_CurrentTempDatas.GetLength(1);
-                        for (int j = temp1; j < m_CounterForFilter * m_CurrentTempDatas.GetLength(1); j++)
+                        int temp1 = (m_CounterForFilter - 1) * currentTempDatas.GetLength(1);
+                        for (int j = temp1; j < m_CounterForFilter * currentTempDatas.GetLength(1); j++)
                         {
-                            m_CurrentTempDatas[i, j - temp1] = (float)m_RawDatas[i][j];
+                            currentTempDatas[i, j - temp1] = (float)m_RawDatas[i][j];
                         }
                     }
                 }

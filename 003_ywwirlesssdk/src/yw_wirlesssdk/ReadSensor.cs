@@ -654,68 +654,67 @@ namespace yw_wirlesssdk
                 m_TimeDifferenceForEverySensorChannels[i] = 999999999999;
             }
             Int32 channelId = -1;
-            // This counts the total timing replies expected, which is 9 for each connected sensor.
-            // The name does not say that.
-            Int32 connectedWirelessNum = 0;
-            Int32 dataLengthPerPerReading = 9;
+            // The total timing replies expected, 9 for each connected sensor.
+            Int32 expectedReplyCount = 0;
+            Int32 dataLengthPerReading = 9;
             for (Int32 i = 0; i < m_ChannelCountPerBox; i++)
             {
                 if (m_systemSensorInfo.ConnectStates[i] == 3)
                 {
-                    connectedWirelessNum += dataLengthPerPerReading;
+                    expectedReplyCount += dataLengthPerReading;
                 }
             }
-            Int32 tempCount = 0;
-            Int32 figure1 = 0;
-            Int32 figure2 = 0;
-            Int32 figure3 = 0;
+            Int32 receivedReplyCount = 0;
+            Int32 receivedByteCount = 0;
+            Int32 searchPos = 0;
+            Int32 failedReadCount = 0;
             Int32 searchStartPos = 0;
             Int32 readCounter = 0;
             Int64[,] delayTimes = null;
             Int32[] receivedCounts = null;
             Single dataCountFor1ms = (Single)m_DataSampleRate / 1000;
-            delayTimes = new Int64[m_ChannelCountPerBox, dataLengthPerPerReading];
+            delayTimes = new Int64[m_ChannelCountPerBox, dataLengthPerReading];
             receivedCounts = new Int32[m_ChannelCountPerBox];
-            Int64 timer1_3 = 0;
-            Stopwatch stopwatch1_1 = new Stopwatch();
+            Int64 hostTime = 0;
+            Stopwatch stopwatchForReplies = new Stopwatch();
             Boolean isRetrying = true;
             while (isRetrying)
             {
                 isRetrying = false;
                 for (readCounter = 0; readCounter < 1; readCounter++)
                 {
-                    figure1 = 0;
-                    tempCount = 0;
+                    receivedByteCount = 0;
+                    receivedReplyCount = 0;
                     searchStartPos = 0;
                     for (Int32 iBox = 0; iBox < m_ChannelCountPerBox; iBox++)
                     {
-                        for (Int32 iDelay = 0; iDelay < dataLengthPerPerReading; iDelay++)
+                        for (Int32 iDelay = 0; iDelay < dataLengthPerReading; iDelay++)
                         {
                             delayTimes[iBox, iDelay] = 0;
                         }
                         receivedCounts[iBox] = 0;
                     }
-                    stopwatch1_1.Restart();
+                    stopwatchForReplies.Restart();
                     try
                     {
-                        m_SerialPort.WriteLine("AT+SENDALL=2,t" + dataLengthPerPerReading.ToString());
+                        m_SerialPort.WriteLine("AT+SENDALL=2,t" + dataLengthPerReading.ToString());
                         // Reads byte by byte with the port's 200 ms read timeout, for up to 4 s or
                         // until every expected reply arrives. A read timeout throws and is retried
                         // up to twice more through the catch.
-                        while (stopwatch1_1.ElapsedMilliseconds <= 4000 && tempCount < connectedWirelessNum)
+                        while (stopwatchForReplies.ElapsedMilliseconds <= 4000 && receivedReplyCount < expectedReplyCount)
                         {
-                            m_ReceivedBytesForAll[figure1] = Convert.ToByte(m_SerialPort.ReadByte());
-                            figure1++;
+                            m_ReceivedBytesForAll[receivedByteCount] = Convert.ToByte(m_SerialPort.ReadByte());
+                            receivedByteCount++;
                             // A reply is "@T" followed by a channel nibble and two 16-bit
                             // big-endian fields. The scan stops 6 bytes short of the end so all
                             // fields are present. searchStartPos moves past each reply so it is
                             // not counted twice.
-                            for (figure2 = searchStartPos; figure2 < figure1 - 6; figure2++)
+                            for (searchPos = searchStartPos; searchPos < receivedByteCount - 6; searchPos++)
                             {
-                                if (m_ReceivedBytesForAll[figure2] == 64 && m_ReceivedBytesForAll[figure2 + 1] == 84)
+                                if (m_ReceivedBytesForAll[searchPos] == 64 && m_ReceivedBytesForAll[searchPos + 1] == 84)
                                 {
-                                    timer1_3 = stopwatchForReadTime.ElapsedMilliseconds;
-                                    channelId = Convert.ToInt32(m_ReceivedBytesForAll[figure2 + 2] & 0x0F) - 1;
+                                    hostTime = stopwatchForReadTime.ElapsedMilliseconds;
+                                    channelId = Convert.ToInt32(m_ReceivedBytesForAll[searchPos + 2] & 0x0F) - 1;
                                     if (channelId >= 0 && channelId < m_ChannelCountPerBox)
                                     {
                                         // Offset = host ms - sensor ms. The sensor time is the
@@ -724,19 +723,19 @@ namespace yw_wirlesssdk
                                         // 2000 Hz, fields 3 and 500 give 3*1000/2 + 500/2 = 1750
                                         // ms. The first term is rounded to Int64 before the second
                                         // is added.
-                                        delayTimes[channelId, receivedCounts[channelId]] = timer1_3 - Convert.ToInt64(Convert.ToSingle((m_ReceivedBytesForAll[figure2 + 3] << 8) + m_ReceivedBytesForAll[figure2 + 4]) * 1000 / dataCountFor1ms + Convert.ToInt64((m_ReceivedBytesForAll[figure2 + 5] << 8) + m_ReceivedBytesForAll[figure2 + 6]) / dataCountFor1ms);
+                                        delayTimes[channelId, receivedCounts[channelId]] = hostTime - Convert.ToInt64(Convert.ToSingle((m_ReceivedBytesForAll[searchPos + 3] << 8) + m_ReceivedBytesForAll[searchPos + 4]) * 1000 / dataCountFor1ms + Convert.ToInt64((m_ReceivedBytesForAll[searchPos + 5] << 8) + m_ReceivedBytesForAll[searchPos + 6]) / dataCountFor1ms);
                                         receivedCounts[channelId]++;
                                     }
-                                    searchStartPos = figure2 + 6;
-                                    tempCount++;
+                                    searchStartPos = searchPos + 6;
+                                    receivedReplyCount++;
                                 }
                             }
                         }
                     }
                     catch
                     {
-                        figure3++;
-                        if (figure3 < 3)
+                        failedReadCount++;
+                        if (failedReadCount < 3)
                         {
                             isRetrying = true;
                         }
@@ -744,7 +743,7 @@ namespace yw_wirlesssdk
                     }
                     for (Int32 i = 0; i < m_ChannelCountPerBox; i++)
                     {
-                        for (Int32 j = 0; j < dataLengthPerPerReading; j++)
+                        for (Int32 j = 0; j < dataLengthPerReading; j++)
                         {
                             // A zero entry means "no reply" and is skipped. So a true offset of
                             // exactly zero is ignored too.
@@ -756,8 +755,8 @@ namespace yw_wirlesssdk
                     }
                 }
             }
-            stopwatch1_1.Stop();
-            stopwatch1_1 = null;
+            stopwatchForReplies.Stop();
+            stopwatchForReplies = null;
             for (Int32 i = 0; i < m_ChannelCountPerBox; i++)
             {
                 if (m_TimeDifferenceForEverySensorChannels[i] != 999999999999 && m_TimeDifferenceForEverySensorChannels[i] > maxTimeDifferenceForEverySensorChannel)
