@@ -144,7 +144,7 @@ namespace Other
             // Builds the analog prototype polynomial with s scaled by the pre-warped cutoff p.
             // sb[i] is the coefficient of the term of power N-i.
             int N = butterValue.N;
-            returnSb = (double[])new double[N + 1];
+            returnSb = new double[N + 1];
             double p = 0;
             switch (butterValue.filterType)
             {
@@ -381,9 +381,9 @@ namespace Other
             // The window count is rounded up. For example, 250 samples with 100-sample windows
             // give 3 windows, and the last one is padded.
             if (datas.Length % N == 0)
-                k = Convert.ToInt32(datas.Length / N);
+                k = datas.Length / N;
             else
-                k = Convert.ToInt32(datas.Length / N) + 1;
+                k = datas.Length / N + 1;
             double RMS0 = 0;
             double[] subDatas = new double[N];
             // -9999 is returned unchanged when there are no windows.
@@ -473,7 +473,7 @@ namespace Other
             double value = 0;
             for (int i = 0; i < N; i++)
                 value += Math.Abs(datas[i]);
-            return value / N; ;
+            return value / N;
         }
 
         /// <summary>
@@ -861,9 +861,9 @@ namespace Other
             int m = Convert.ToInt32(dataSampleRate * N);
 
             if (datas.Length % m == 0)
-                n = Convert.ToInt32(datas.Length / m);
+                n = datas.Length / m;
             else
-                n = Convert.ToInt32(datas.Length / m) + 1;
+                n = datas.Length / m + 1;
             result = new double[n];
             double[] subData = new double[m];
             for (int i = 0; i < n; i++)
@@ -891,9 +891,9 @@ namespace Other
             int N = Convert.ToInt32(dataSampleRate * m_RMSCurveN);
 
             if (datas.Length % N == 0)
-                n = Convert.ToInt32(datas.Length / N);
+                n = datas.Length / N;
             else
-                n = Convert.ToInt32(datas.Length / N) + 1;
+                n = datas.Length / N + 1;
             result = new double[n];
             double[] subData = new double[N];
             for (int i = 0; i < n; i++)
@@ -921,9 +921,9 @@ namespace Other
             int m = Convert.ToInt32(dataSampleRate * N);
 
             if (datas.Length % m == 0)
-                n = Convert.ToInt32(datas.Length / m);
+                n = datas.Length / m;
             else
-                n = Convert.ToInt32(datas.Length / m) + 1;
+                n = datas.Length / m + 1;
             result = new double[n];
             double[] subData = new double[m];
             for (int i = 0; i < n; i++)
@@ -951,9 +951,9 @@ namespace Other
             int N = Convert.ToInt32(dataSampleRate * m_AvgCurveN);
 
             if (datas.Length % N == 0)
-                n = Convert.ToInt32(datas.Length / N);
+                n = datas.Length / N;
             else
-                n = Convert.ToInt32(datas.Length / N) + 1;
+                n = datas.Length / N + 1;
             result = new double[n];
             double[] subData = new double[N];
             for (int i = 0; i < n; i++)
@@ -980,9 +980,9 @@ namespace Other
             // with the window width, not only with amplitude.
             int m = Convert.ToInt32(m_IntegralCurveN * dataSampleRate);
             if (datas.Length % m == 0)
-                n = Convert.ToInt32(datas.Length / m);
+                n = datas.Length / m;
             else
-                n = Convert.ToInt32(datas.Length / m) + 1;
+                n = datas.Length / m + 1;
             result = new double[n];
             double[] subData = new double[m];
             for (int j = 0; j < n; j++)

@@ -30,7 +30,7 @@ namespace Other
                     powsum += Math.Pow(value[i] - avg, 2);
                 // Population standard deviation: it divides by Count, not Count-1 as EmgMath.STD
                 // does.
-                return Convert.ToDouble(Math.Pow(powsum / (value.Count), 0.5));
+                return Math.Pow(powsum / (value.Count), 0.5);
             }
             catch (Exception ex)
             {
@@ -125,7 +125,7 @@ namespace Other
                 // Starting from the first element means any range of values is handled.
                 double max = value[0];
                 for (int i = 0; i < value.Count; i++)
-                    if (value[i] > max) max = Convert.ToDouble( value[i]);
+                    if (value[i] > max) max = value[i];
                 return max;
             }
             catch (Exception ex){

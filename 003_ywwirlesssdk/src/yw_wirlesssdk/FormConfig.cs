@@ -281,7 +281,7 @@ namespace yw_wirlesssdk
                 strSensorId = "";
                 for (int i = 0; i < ids.Count; i++)
                 {
-                    strSensorId = strSensorId + ids[i].ToString() + "\r\n";
+                    strSensorId = strSensorId + ids[i] + "\r\n";
                 }
 
                 this.textBox2.Text = strSensorId;
@@ -362,7 +362,7 @@ namespace yw_wirlesssdk
                 int boxIndex = 0;
                 // The file index comes from the clicked button's name: btScan0 writes
                 // SensorIdForBox0.ini and any other button writes SensorIdForBox1.ini.
-                if ((sender as Button).Name.ToString() == "btScan0")
+                if ((sender as Button).Name == "btScan0")
                 {
                     boxIndex = 0;
                 }
@@ -539,7 +539,7 @@ namespace yw_wirlesssdk
                 strSensorId = "";
                 for (int i = 0; i < ids.Count; i++)
                 {
-                    strSensorId = strSensorId + ids[i].ToString() + "\r\n";
+                    strSensorId = strSensorId + ids[i] + "\r\n";
                 }
 
                 this.textBox2.Text = strSensorId;
@@ -615,7 +615,7 @@ namespace yw_wirlesssdk
             if (this.textBox2.Text != "")
             {
                 int boxIndex = 0;
-                if ((sender as Button).Name.ToString() == "btScan0")
+                if ((sender as Button).Name == "btScan0")
                 {
                     boxIndex = 0;
                 }
@@ -735,9 +735,8 @@ namespace yw_wirlesssdk
 
                         string tempStr= Convert.ToString(queryObj.Properties["Manufacturer"].Value);
 
-                        string tempS = deviceName;
                         //先查找CP210x
-                        if (tempS.IndexOf("CP210x")>=0)
+                        if (deviceName.IndexOf("CP210x")>=0)
                         {
                             if (receiverCount == 0) cBCom0.Text = comPort;
                             else if (receiverCount == 1) cBCom1.Text = comPort;

@@ -460,7 +460,7 @@ namespace yw_wirlesssdk
                             // characters, which the letter search below does not match.
                             if (m_NetworkStreamForNetworkCommandByTCP.Read(bytes, 0, 100) > 0)
                             {
-                                string retValue = RunCommandByTCP(Encoding.UTF8.GetString(bytes).ToString());
+                                string retValue = RunCommandByTCP(Encoding.UTF8.GetString(bytes));
                                 byte[] sendData = System.Text.Encoding.UTF8.GetBytes(retValue);
                                 m_NetworkStreamForNetworkCommandByTCP.Write(sendData, 0, sendData.Length);
                             }
@@ -862,7 +862,7 @@ namespace yw_wirlesssdk
                 {
                     // Integer division rounds down to hundreds: 257 → "200", 57 → "000".
                     lostPackets += ((m_SensorBufferDataCounts[i] / 100) * 100).ToString("000") + " ";
-                    if (i == 7)
+                    if (i == m_ChannelCountPerBoxForSensor - 1)
                     {
                         lostPackets += "\r\n";
                     }

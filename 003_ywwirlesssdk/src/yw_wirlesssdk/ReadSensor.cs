@@ -714,7 +714,7 @@ namespace yw_wirlesssdk
                                 if (m_ReceivedBytesForAll[searchPos] == 64 && m_ReceivedBytesForAll[searchPos + 1] == 84)
                                 {
                                     hostTime = stopwatchForReadTime.ElapsedMilliseconds;
-                                    channelId = Convert.ToInt32(m_ReceivedBytesForAll[searchPos + 2] & 0x0F) - 1;
+                                    channelId = (m_ReceivedBytesForAll[searchPos + 2] & 0x0F) - 1;
                                     if (channelId >= 0 && channelId < m_ChannelCountPerBox)
                                     {
                                         // Offset = host ms - sensor ms. The sensor time is the
@@ -973,15 +973,15 @@ namespace yw_wirlesssdk
                     {
                         if (iPos + 7 < m_List_ChannelDatas[i].Count && String.Format("{0:X2}", m_List_ChannelDatas[i][iPos]) == "42" && String.Format("{0:X2}", m_List_ChannelDatas[i][iPos + 1]) == "41" && String.Format("{0:X2}", m_List_ChannelDatas[i][iPos + 2]) == "54")
                         {
-                            Object electricLevelByte1 = m_List_ChannelDatas[i][iPos + 4] & 0x0F;
-                            Object electricLevelByte2 = m_List_ChannelDatas[i][iPos + 5] & 0x0F;
-                            Object electricLevelByte3 = m_List_ChannelDatas[i][iPos + 6] & 0x0F;
-                            Object electricLevelByte4 = m_List_ChannelDatas[i][iPos + 7] & 0x0F;
+                            Int32 electricLevelByte1 = m_List_ChannelDatas[i][iPos + 4] & 0x0F;
+                            Int32 electricLevelByte2 = m_List_ChannelDatas[i][iPos + 5] & 0x0F;
+                            Int32 electricLevelByte3 = m_List_ChannelDatas[i][iPos + 6] & 0x0F;
+                            Int32 electricLevelByte4 = m_List_ChannelDatas[i][iPos + 7] & 0x0F;
                             for (Int32 j = 0; j < m_ChannelCountPerBox; j++)
                             {
                                 if (Convert.ToInt32(m_systemSensorInfo.ChannelNos[j]) == i)
                                 {
-                                    m_systemSensorInfo.Batteries[j] = (Convert.ToInt32(electricLevelByte1) * 1000 + Convert.ToInt32(electricLevelByte2) * 100 + Convert.ToInt32(electricLevelByte3) * 10 + Convert.ToInt32(electricLevelByte4));                                   
+                                    m_systemSensorInfo.Batteries[j] = (electricLevelByte1 * 1000 + electricLevelByte2 * 100 + electricLevelByte3 * 10 + electricLevelByte4);                                   
                                     break;
                                 }
                             }
@@ -997,7 +997,7 @@ namespace yw_wirlesssdk
                             {
                                 Int32 firstPosInBuffer = iPos;
                                 Int32 lastPosInBuffer = iPos + 6;
-                                Int32 tempChannelId = Convert.ToInt32(m_List_ChannelDatas[i][iPos + 2] & 0x0F) - 1;
+                                Int32 tempChannelId = (m_List_ChannelDatas[i][iPos + 2] & 0x0F) - 1;
                                 if (m_ChannelCountPerBox == 4 && tempChannelId > 3)
                                 {
                                     tempChannelId = tempChannelId - 4;
@@ -1050,7 +1050,7 @@ namespace yw_wirlesssdk
                     for (Int32 iData = 0; iData < m_StartSignPoses.Count; iData++)
                     {
                         startPos = m_StartSignPoses[iData];
-                        realChannelId = Convert.ToInt32(m_List_ChannelDatas[i][startPos + 1] & 0x0F) - 1;
+                        realChannelId = (m_List_ChannelDatas[i][startPos + 1] & 0x0F) - 1;
                         if (realChannelId >= 0 && realChannelId < m_ChannelCountPerBox)
                         {
                             if (m_ChannelCountPerBox == 4 && realChannelId > 3)
@@ -1214,10 +1214,10 @@ namespace yw_wirlesssdk
                     {
                         if (iPos + 7 < m_List_ChannelDatas[i].Count && String.Format("{0:X2}", m_List_ChannelDatas[i][iPos]) == "42" && String.Format("{0:X2}", m_List_ChannelDatas[i][iPos + 1]) == "41" && String.Format("{0:X2}", m_List_ChannelDatas[i][iPos + 2]) == "54")
                         {
-                            Object electricLevelByte1 = m_List_ChannelDatas[i][iPos + 4] & 0x0F;
-                            Object electricLevelByte2 = m_List_ChannelDatas[i][iPos + 5] & 0x0F;
-                            Object electricLevelByte3 = m_List_ChannelDatas[i][iPos + 6] & 0x0F;
-                            Object electricLevelByte4 = m_List_ChannelDatas[i][iPos + 7] & 0x0F;
+                            Int32 electricLevelByte1 = m_List_ChannelDatas[i][iPos + 4] & 0x0F;
+                            Int32 electricLevelByte2 = m_List_ChannelDatas[i][iPos + 5] & 0x0F;
+                            Int32 electricLevelByte3 = m_List_ChannelDatas[i][iPos + 6] & 0x0F;
+                            Int32 electricLevelByte4 = m_List_ChannelDatas[i][iPos + 7] & 0x0F;
                             for (Int32 j = 0; j < m_ChannelCountPerBox; j++)
                             {
                                 if (Convert.ToInt32(m_systemSensorInfo.ChannelNos[j]) == i)
@@ -1225,7 +1225,7 @@ namespace yw_wirlesssdk
                                     // Battery is four decimal digits taken from the low nibbles;
                                     // for example, 3,7,5,0 gives 3750. It is stored on the sensor
                                     // whose channel number equals this buffer index.
-                                    m_systemSensorInfo.Batteries[j] = (Convert.ToInt32(electricLevelByte1) * 1000 + Convert.ToInt32(electricLevelByte2) * 100 + Convert.ToInt32(electricLevelByte3) * 10 + Convert.ToInt32(electricLevelByte4));
+                                    m_systemSensorInfo.Batteries[j] = (electricLevelByte1 * 1000 + electricLevelByte2 * 100 + electricLevelByte3 * 10 + electricLevelByte4);
                                     break;
                                 }
                             }
@@ -1241,7 +1241,7 @@ namespace yw_wirlesssdk
                             {
                                 Int32 firstPosInBuffer = iPos;
                                 Int32 lastPosInBuffer = iPos + 6;
-                                Int32 tempChannelId = Convert.ToInt32(m_List_ChannelDatas[i][iPos + 2] & 0x0F) - 1;
+                                Int32 tempChannelId = (m_List_ChannelDatas[i][iPos + 2] & 0x0F) - 1;
                                 // With four channels per box, receiver channels 5 to 8 map onto 0
                                 // to 3.
                                 if (m_ChannelCountPerBox == 4 && tempChannelId > 3)
@@ -1304,7 +1304,7 @@ namespace yw_wirlesssdk
                     for (Int32 iData = 0; iData < m_StartSignPoses.Count; iData++)
                     {
                         startPos = m_StartSignPoses[iData];
-                        realChannelId = Convert.ToInt32(m_List_ChannelDatas[i][startPos + 2] & 0x0F) - 1;
+                        realChannelId = (m_List_ChannelDatas[i][startPos + 2] & 0x0F) - 1;
                         if (m_ChannelCountPerBox == 4 && realChannelId > 3)
                         {
                             realChannelId = realChannelId - 4;
