@@ -81,10 +81,9 @@ public class CameraService : ICameraService
 
 
     /// <summary>
-    /// capabilities is an index into the device's capability list, not a frame rate. An index
-    /// outside that list throws before capture starts.
+    /// An index outside the device's capability list throws before capture starts.
     /// </summary>
-    public void StartCapture(CameraDevice device, int capabilities)
+    public void StartCapture(CameraDevice device, int capabilityIndex)
     {
         if (device == null)
             throw new ArgumentNullException(nameof(device));
@@ -94,7 +93,7 @@ public class CameraService : ICameraService
 
         _videoSource = new VideoCaptureDevice(device.MonikerString);
         _videoSource.NewFrame += OnNewFrame;
-        var videoCapability = _videoSource.VideoCapabilities[capabilities];
+        var videoCapability = _videoSource.VideoCapabilities[capabilityIndex];
         if (videoCapability != null)
         {
             _videoSource.VideoResolution = videoCapability;

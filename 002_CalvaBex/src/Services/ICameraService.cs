@@ -15,7 +15,7 @@ namespace CalvaBex.Services
         event EventHandler<CaptureFrame>? NewFrameReceived;
         event EventHandler<double>? FpsUpdated;
 
-        void StartCapture(CameraDevice device, int capabilities);
+        void StartCapture(CameraDevice device, int capabilityIndex);
         void StopCapture();
         void CaptureImage(string filePath);
 

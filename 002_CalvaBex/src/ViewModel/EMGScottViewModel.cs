@@ -72,8 +72,8 @@ namespace CalvaBex.ViewModel
         private void SetupDataLoggers()
         {
             // Relies on ViewLoad having filled both lists with four entries each, matching
-            // channes.
-            for (int i = 0; i < channes; i++)
+            // channels.
+            for (int i = 0; i < channels; i++)
             {
                 // Sets the logger's sliding view using the configured LoggerCapacity.
                 ListDataLogger[i].ViewSlide(_sensor.Config.LoggerCapacity);
@@ -131,10 +131,10 @@ namespace CalvaBex.ViewModel
         {
             // Seeds each channel with DateTime.MinValue, so the first sample on every channel
             // always triggers a redraw.
-            lastFrushTime.Add(default(DateTime));
-            lastFrushTime.Add(default(DateTime));
-            lastFrushTime.Add(default(DateTime));
-            lastFrushTime.Add(default(DateTime));
+            lastFlushTime.Add(default(DateTime));
+            lastFlushTime.Add(default(DateTime));
+            lastFlushTime.Add(default(DateTime));
+            lastFlushTime.Add(default(DateTime));
         }
 
         private void AddDataPoint(DateTime time, double value, int channel)
@@ -144,11 +144,11 @@ namespace CalvaBex.ViewModel
 
             // With RefreshFreq at 100, a channel redraws at most about ten times a second, however
             // fast samples arrive.
-            if (DateTime.Now > lastFrushTime[channel].AddMilliseconds(_sensor.Config.RefreshFreq))
+            if (DateTime.Now > lastFlushTime[channel].AddMilliseconds(_sensor.Config.RefreshFreq))
             {
-                lastFrushTime[channel] = DateTime.Now;
+                lastFlushTime[channel] = DateTime.Now;
 
-                var endTime = time.AddSeconds(TimeFowordSeconds).ToOADate();
+                var endTime = time.AddSeconds(TimeForwardSeconds).ToOADate();
                 // OA dates count days, so seconds are divided by 86400; with 55 and 5, the view
                 // runs from 50 seconds before the sample to 5 seconds after it.
                 var startTime = endTime - TimeWindowSeconds / 86400;
@@ -233,9 +233,9 @@ namespace CalvaBex.ViewModel
         /// <summary>
         /// Must match the four-entry lists, colours and names used throughout.
         /// </summary>
-        const int channes = 4;
+        const int channels = 4;
         private readonly double TimeWindowSeconds = 55; // 显示最近 TimeWindowSeconds 秒的数据
-        private readonly double TimeFowordSeconds = 5;
+        private readonly double TimeForwardSeconds = 5;
 
         private ScottPlot.Color[] _channelColors = new ScottPlot.Color[]
            { ScottPlot.Colors.Blue , ScottPlot.Colors.Red , ScottPlot.Colors.Green , ScottPlot.Colors.DarkKhaki};
@@ -251,7 +251,7 @@ namespace CalvaBex.ViewModel
         /// <summary>
         /// Each entry is this instance's last redraw time of one channel.
         /// </summary>
-        private List<DateTime> lastFrushTime = new List<DateTime>();
+        private List<DateTime> lastFlushTime = new List<DateTime>();
 
         public override void Dispose()
         {

@@ -79,7 +79,7 @@ namespace CalvaBex.ViewModel
             OnChartEnableChanged(6, value);
         }
 
-        private const int channes = 7;
+        private const int channels = 7;
 
         private ForceSensor _sensor;
 
@@ -125,12 +125,12 @@ namespace CalvaBex.ViewModel
         /// Element 0 holds the time of the last redraw and starts at DateTime's default value, so
         /// the first point always triggers a redraw.
         /// </summary>
-        private List<DateTime> lastFrushTime = new List< DateTime>();
+        private List<DateTime> lastFlushTime = new List< DateTime>();
 
         private void InitializePlotModel()
         {
             // AddDataPoint reads element 0, so this has to run before any sensor data arrives.
-            lastFrushTime.Add(new DateTime());
+            lastFlushTime.Add(new DateTime());
         }
 
         private ScottPlot.WPF.WpfPlot _wpfPlot = new WpfPlot();
@@ -147,7 +147,7 @@ namespace CalvaBex.ViewModel
         /// example, a point at 12:00:00 shows 11:59:10 to 12:00:05.
         /// </summary>
         private readonly double TimeWindowSeconds = 55; // Display window size (seconds)
-        private readonly double TimeFowordSeconds = 5;
+        private readonly double TimeForwardSeconds = 5;
         private void AddDataPoint(DateTime time, double value, int channel)
         {
 
@@ -168,13 +168,13 @@ namespace CalvaBex.ViewModel
             _dataLoggerDict[channel].Add(time.ToOADate(), value);
 
             // Flush the data map to make it appear
-            if (DateTime.Now > lastFrushTime[0].AddMilliseconds(_sensor.Config.RefreshFreq))
+            if (DateTime.Now > lastFlushTime[0].AddMilliseconds(_sensor.Config.RefreshFreq))
             {
                 // The throttle time is shared by all channels, so one redraw covers points from
                 // every enabled pad.
-                lastFrushTime[0] = DateTime.Now;
+                lastFlushTime[0] = DateTime.Now;
                 // Adjust the x-axis to show the most recent data in a fixed window with space added on the right for better visualization
-                double endTime = time.AddSeconds(TimeFowordSeconds).ToOADate(); // Add space after the latest data point
+                double endTime = time.AddSeconds(TimeForwardSeconds).ToOADate(); // Add space after the latest data point
                 double startTime = endTime - TimeWindowSeconds / 86400.0; // Convert window to days for OADate
 
                 _wpfPlot.Plot.Axes.SetLimitsX(startTime, endTime);
@@ -254,7 +254,7 @@ namespace CalvaBex.ViewModel
             _dataLoggerDict.Clear();
             // Seven null slots keyed 0 to 6 let the dictionary indexer in AddDataPoint and
             // OnChartEnableChanged find every channel; the loggers themselves are created later.
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < channels; i++)
                 _dataLoggerDict.Add(i, null);
 
             // Show legend
