@@ -31,7 +31,7 @@ namespace ZenreVex.Sensors
         SerialPort _serialPort;
         ModbusFactory _factory;
         IModbusSerialMaster _modbusMaster;
-        Enum_Motor_Event_Type _lsatConnectEvent;
+        Enum_Motor_Event_Type _lastConnectEvent;
         private Thread MainCommunicationThread;
         AutoResetEvent _shutdownEvent;
         private bool _start = true;
