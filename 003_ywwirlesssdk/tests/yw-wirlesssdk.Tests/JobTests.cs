@@ -9,13 +9,13 @@ using System.Threading.Tasks;
 using Xunit;
 
 /// <summary>
-/// Jobs S2-S8 as a user runs them: the program in a child process against receiver stand-ins on
-/// ptys, driven through its window (ChildProgram) and, for S3/S4, by a host of the test on the
-/// program's fixed ports (UDP 2101/2100, TCP 7000/5000).
+/// The program's jobs as a user runs them: the program in a child process against receiver
+/// stand-ins on ptys, driven through its window (ChildProgram) and, for the UDP and TCP links, by
+/// a host of the test on the program's fixed ports (UDP 2101/2100, TCP 7000/5000).
 /// </summary>
 public class JobTests
 {
-    /// <summary>S2: the listed sensors connect, the strip shows them with battery, P toggles the
+    /// <summary>The listed sensors connect, the strip shows them with battery, P toggles the
     /// lost/buffer text, and double-clicking a cell drops that sensor and takes it back.</summary>
     [Fact]
     public void SensorsConnectAndTheStatusStripTogglesInfoAndChannels()
@@ -39,7 +39,7 @@ public class JobTests
         }
     }
 
-    /// <summary>S3, S5 and S8: the UDP host's "S" starts rows of one value per channel, a band-pass
+    /// <summary>The UDP host's "S" starts rows of one value per channel, a band-pass
     /// 100-100 is refused, 30-200 changes channel 1's values, "T" stops the rows, and closing saves
     /// the channel, filter and protocol settings.</summary>
     [Fact]
@@ -96,7 +96,7 @@ public class JobTests
         }
     }
 
-    /// <summary>S4: connected to the host's ports 7000 and 5000, "S" is answered "S succeed" (also
+    /// <summary>Connected to the host's ports 7000 and 5000, "S" is answered "S succeed" (also
     /// right after the program starts), "X" makes rows flow, "Y" pauses them and "T" stops. The
     /// refresh time is 0.5 s, so a block is longer than the 0.4 s filter window.</summary>
     [Fact]
@@ -164,11 +164,11 @@ public class JobTests
         }
     }
 
-    /// <summary>S6 with two receivers: a port that does not open leaves every choice usable; a "T"
-    /// from the UDP host while the dialog is open is taken; scanning the front group writes
-    /// SensorIdForBox0.ini from the receiver's scan list, and the system's close waits for the scan;
-    /// closing the dialog recreates acquisition for both receivers; choosing the other protocol
-    /// saves it and closes the program.</summary>
+    /// <summary>The config dialog with two receivers: a port that does not open leaves every choice
+    /// usable; a "T" from the UDP host while the dialog is open is taken; scanning the front group
+    /// writes SensorIdForBox0.ini from the receiver's scan list, and the system's close waits for
+    /// the scan; closing the dialog recreates acquisition for both receivers; choosing the other
+    /// protocol saves it and closes the program.</summary>
     [Fact]
     public void ConfigDialogScansRecreatesAcquisitionAndSwitchingProtocolCloses()
     {
@@ -206,7 +206,7 @@ public class JobTests
         }
     }
 
-    /// <summary>S7: double-clicking the tray icon hides the window, and again shows it.</summary>
+    /// <summary>Double-clicking the tray icon hides the window, and again shows it.</summary>
     [Fact]
     public void TrayIconDoubleClickHidesAndShowsTheWindow()
     {

@@ -11,7 +11,7 @@ using Xunit;
 public class StartTests
 {
     /// <summary>
-    /// S1 with no receiver (a serial port that is not one, and names no manufacturer): the
+    /// The start with no receiver (a serial port that is not one, and names no manufacturer): the
     /// program's own entry point shows the notice, FormMain still reaches
     /// its window, and closing it writes System.ini. Runs in a child process started from the
     /// output folder, because the program reads its settings beside Application.StartupPath.
